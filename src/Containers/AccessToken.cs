@@ -1,0 +1,9 @@
+namespace GrapeCity.Installers.EvteVexWebInstaller.Containers
+{
+    public class AccessToken
+    {
+        public string access_token { get; set; }
+        public int expires_in { get; set; }
+        public string token_type { get; set; }
+    }
+}

@@ -1,0 +1,51 @@
+/*
+ * Multi-value converter that returns a bool for the login form with proxy fields: address,
+ * password, use-proxy flag, proxy URI, domain user and domain password. It returns false at the
+ * first rule that fails and true otherwise.
+ */
+using System;
+using System.Windows.Data;
+
+namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
+{
+    public class TextConvertor : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            var address = values[0]?.ToString();
+            var pass = values[1]?.ToString();
+            // Convert.ToBoolean gives false for a null value, so an unbound flag skips the proxy
+            // checks.
+            var useproxy = System.Convert.ToBoolean(values[2]);
+            var uri = values[3]?.ToString();
+            var dmain = values[4]?.ToString();
+            var dmpss = values[5]?.ToString();
+
+            if (address == null || pass == null)
+            { return false; }
+
+            if (string.IsNullOrEmpty(address) || string.IsNullOrEmpty(pass))
+            { return false; }
+
+            if (pass.Length < 6)
+            { return false; }
+
+            if (useproxy)
+            {
+                if (uri == null || dmain == null || dmpss == null)
+                { return false; }
+
+                if (string.IsNullOrEmpty(uri) || string.IsNullOrEmpty(dmain) || string.IsNullOrEmpty(dmpss))
+                { return false; }
+
+                if (!Uri.IsWellFormedUriString(uri, UriKind.Absolute))
+                { return false; }
+            }
+
+            return true;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        { throw new NotSupportedException(); }
+    }
+}

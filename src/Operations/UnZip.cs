@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+using GrapeCity.Installers.EvteVexWebInstaller.Containers;
+using GrapeCity.Installers.EvteVexWebInstaller.Variables;
+
+namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
+{
+    //This class help unzip the downloded zipped file.
+    static class UnZip
+    {
+        #region Trigger 7-Zip
+
+        //This function trigger the 7-Zip in a thread and create a new process -> 7-Zip.exe.
+        internal static bool UnZipFiles(ProductContainer prd, string zpexe, bool autooverwrite = false)
+        {
+            bool result = true;
+            foreach (var conta in prd.ZipContainers)
+            {
+                if (Path.IsPathRooted(conta.XPath))
+                {
+                    Run7Zip(conta.ZpNm, prd.PrdName, conta.XPath, zpexe, prd.ZipContainers, autooverwrite);
+                }
+                else
+                {
+                    conta.Completed = true;
+                }
+            }
+
+            while (!prd.ZipContainers.All((c) => c.Completed))
+            {
+                Thread.Sleep(3000);
+            }
+
+            if (prd.ZipContainers.Any((c) => c.Error))
+            {
+                return false;
+            }
+
+            return result;
+        }
+
+
+        public static void Run7Zip(string zpfl, string pname, string outloc, string svnzpexe, List<ZipContainer> cntrs, bool autooverwrite = false)
+        {
+            var tempelt = Global.AddProductNodeToLog(pname); //For xml logging purpose only.
+            var process = new Process();
+            process.EnableRaisingEvents = true;
+            process.Exited += ((sender, e) => process_Exited(sender, e, zpfl, cntrs));
+            process.ErrorDataReceived += ((sender, e) => process_ErrorDataReceived(sender, e, zpfl, cntrs));
+
+            var startInfo = new ProcessStartInfo();
+
+            if (!Global.DisplayUnzipping)
+            {
+                startInfo.CreateNoWindow = true;
+                startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            }
+            
+            startInfo.FileName = svnzpexe;
+            startInfo.Arguments = "x \"" + zpfl + "\" -o\"" + outloc + "\"";
+
+            //Extended for setting an override without asking.
+            if (autooverwrite)
+            {
+                //aoa - Overwite without asking.
+                startInfo.Arguments = startInfo.Arguments + " -aoa";
+            }
+
+            process.StartInfo = startInfo;
+
+            try
+            {
+                process.Start();
+
+                Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "true", tempelt);
+            }
+            catch (Exception e)
+            {
+                Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "false", tempelt);
+                Global.AddToXmlLog("Exception", e.Message, tempelt);
+
+                var failed = cntrs.Where((c) => c.ZpNm == zpfl).FirstOrDefault();
+                if (failed != null)
+                {
+                    failed.Error = true;
+                    failed.Completed = true;
+                }
+            }
+        }
+
+        private static void process_Exited(object sender, EventArgs e, string zpnm, List<ZipContainer> ctrs)
+        {
+            ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().Completed = true;
+            FileOps.RemoveReadOnly(ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().XPath);
+            Global.AddToLog(Common.GetResourceString("SuccessZipLog"), "");
+            Global.AddToLog(Common.GetResourceString("FromLog"), ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().ZpNm);
+            Global.AddToLog(Common.GetResourceString("ToLog"), ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().XPath);
+        }
+
+        private static void process_ErrorDataReceived(object sender, EventArgs e, string zpnm, List<ZipContainer> ctrs)
+        {
+            ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().Completed = true;
+            ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().Error = true;
+            Global.AddToLog(Common.GetResourceString("FailureZipLog"), "");
+            Global.AddToLog(Common.GetResourceString("FromLog"), ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().ZpNm);
+            Global.AddToLog(Common.GetResourceString("ToLog"), ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().XPath);
+        }
+
+
+        #endregion
+
+    }
+}

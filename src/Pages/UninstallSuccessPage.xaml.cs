@@ -1,0 +1,42 @@
+namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
+{
+    using System.Diagnostics;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using System.Windows.Media.Animation;
+    using GrapeCity.Installers.EvteVexWebInstaller.Operations;
+    using GrapeCity.Installers.EvteVexWebInstaller.Variables;
+
+    /// <summary>
+    /// Interaction logic for UninstallSuccessPage.xaml
+    /// </summary>
+    public partial class UninstallSuccessPage
+    {
+        public UninstallSuccessPage()
+        {
+            this.InitializeComponent();
+            this.lnkTxt.Margin = new Thickness(0, 50, 463.034, 0);
+            this.lnkTxt.Height = 35;
+            Grid.SetRowSpan(this.lnkTxt, 2);
+            DirectoryOps.DeleteDir(Global.DownloadLoc);
+            this.vrsntxtblk.Text = XmlOps.GetVersion();
+            GraphicOps.AnimateSize(450, 900, AnimationMode.Medium);
+        }
+
+        private void btnExit_Click(object sender, RoutedEventArgs e)
+        {
+            Global.ShutdownApp(false);
+        }
+
+        private void contactusblock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start(Application.Current.Resources["ContactUsLink"].ToString());
+        }
+
+        private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            Process.Start(Common.GetResourceString("mailtosalesuninassistance"));
+        }
+    }
+}
