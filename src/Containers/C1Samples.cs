@@ -13,9 +13,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Containers
         public List<Sample> Samples { get; set; }
     }
 
-    public class Sample
+    public partial class Sample
     {
-        public string SampleName { get; set; }
         public string SampleDescription { get; set; }
         public string MinimumExpectedSampleTime { get; set; }
         public string SampleLink { get; set; }

@@ -1,6 +1,6 @@
 namespace GrapeCity.Installers.EvteVexWebInstaller.Containers
 {
-    public class Sample
+    public partial class Sample
     {
         public string SampleName { get; set; }
         public string Description { get; set; }

@@ -55,7 +55,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                                 }
                                 else
                                 {
-							if (Variables.Global.InstlMode == InstallMode.Normal)
+							if (Variables.Global.InstlMode == InstallMode.Install)
 							{
 								prgrsstext.Text = Common.GetResourceString("InstallationComplete");
 							}

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Xml.Linq;
-using GrapeCity.Installers.EvteVexWebInstaller.Components;
 using GrapeCity.Installers.EvteVexWebInstaller.Containers;
 using GrapeCity.Installers.EvteVexWebInstaller.Variables;
 using ProcessStartInfo = System.Diagnostics.ProcessStartInfo;

@@ -10,13 +10,10 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using GrapeCity.Installers.EvteVexWebInstaller.Generic;
 using GrapeCity.Installers.EvteVexWebInstaller.Containers;
 using GrapeCity.Installers.EvteVexWebInstaller.Variables;
-using GrapeCity.Installers.EvteVexWebInstaller.Chain;
 using System.Reflection;
 using Microsoft.Win32;
-using GrapeCity.Installers.EvteVexWebInstaller.Constants;
 
 namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 {

@@ -840,7 +840,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         internal static bool IsNugetFeedDeletable()
         {
-            string regPath = Common.CheckIf64() ? @"SOFTWARE\Wow6432Node" : @"SOFTWARE";
+            string regPath = Misc.CheckIf64() ? @"SOFTWARE\Wow6432Node" : @"SOFTWARE";
             RegistryKey UninstKey = Registry.LocalMachine.OpenSubKey(regPath + @"\Microsoft\Windows\CurrentVersion\Uninstall");
             if (UninstKey == null)
             {
@@ -870,7 +870,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         internal static bool IsApiPackageDeletable()
         {
-            string regPath = Common.CheckIf64() ? @"SOFTWARE\Wow6432Node" : @"SOFTWARE";
+            string regPath = Misc.CheckIf64() ? @"SOFTWARE\Wow6432Node" : @"SOFTWARE";
             RegistryKey UninstKey = Registry.LocalMachine.OpenSubKey(regPath + @"\Microsoft\Windows\CurrentVersion\Uninstall");
             if (UninstKey == null)
             {
@@ -915,7 +915,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             {
                 string baseKey = regkey.Attribute("base").Value;
                 string bsKey = regkey.Attribute("bsvalue").Value;
-                if (Common.CheckIf64())
+                if (Misc.CheckIf64())
                 {
                     bsKey = bsKey.Replace("SOFTWARE", @"SOFTWARE\Wow6432Node");
                 }
@@ -1007,7 +1007,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         internal static void CreateAssemblyFolderExReg()
         {
-            string regPath = Common.CheckIf64() ? @"SOFTWARE\Wow6432Node" : @"SOFTWARE";
+            string regPath = Misc.CheckIf64() ? @"SOFTWARE\Wow6432Node" : @"SOFTWARE";
             try
             {
                 RegistryKey dotnet482 = Registry.LocalMachine.OpenSubKey(regPath + @"\Microsoft\.NETFramework\v4.0.30319", true);

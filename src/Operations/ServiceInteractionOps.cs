@@ -26,7 +26,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// assembly, extracting it from an embedded resource if it is absent. If that extraction
         /// fails, the machine counts as offline.
         /// </summary>
-        private static bool CheckIfOnInternet()
+        internal static bool CheckIfOnInternet()
         {
             string InternetCheckLink = Common.GetResourceString("InternetCheckLink");
             if (!File.Exists(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Newtonsoft.Json.dll")))

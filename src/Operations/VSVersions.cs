@@ -39,7 +39,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         public VSVersions()
         {
-            var is64 = Common.CheckIf64();
+            var is64 = Misc.CheckIf64();
 
             string bse = "";
 
@@ -176,7 +176,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
             string hToRet = "";
 
-            var is64 = Common.CheckIf64();
+            var is64 = Misc.CheckIf64();
 
             string bse = "";
             //Registry base path.

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows;
 using System.Xml.Linq;
 using GrapeCity.Installers.EvteVexWebInstaller.Containers;
-using GrapeCity.Installers.EvteVexWebInstaller.Messages;
 using GrapeCity.Installers.EvteVexWebInstaller.Variables;
 
 namespace GrapeCity.Installers.EvteVexWebInstaller.Operations

@@ -6,8 +6,6 @@ using System.Windows.Navigation;
 using System.Windows.Shapes;
 using GrapeCity.Installers.EvteVexWebInstaller.Controls;
 using GrapeCity.Installers.EvteVexWebInstaller.Operations;
-using GrapeCity.Installers.EvteVexWebInstaller.Pages.Confirmation;
-using GrapeCity.Installers.EvteVexWebInstaller.Onboarding;
 using GrapeCity.Installers.EvteVexWebInstaller.Variables;
 
 

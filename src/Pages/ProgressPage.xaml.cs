@@ -79,7 +79,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 if (!res1)
                 {
                     Global.AddToLog(Common.GetResourceString("ErrorLog"), Common.GetResourceString("FetchingCommonLog"));
-                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), false);
+                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
                 }
                 if (lstcmnurls.Any())
@@ -88,7 +88,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 var res2 = WebOperations.GetCommonMsi();
                 if (!res2)
                 {
-                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), false);
+                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
                 }
                 DownloadableUrls.Add(new UrlContainer()
@@ -152,7 +152,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 var res1 = WebOperations.GetCommonResources(out lstcmnurls);
                 if (!res1)
                 {
-                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), false);
+                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
                 }
                 if (lstcmnurls.Any())
@@ -161,7 +161,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 var res2 = WebOperations.GetCommonMsi();
                 if (!res2)
                 {
-                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), false);
+                    ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
                 }
                 DownloadableUrls.Add(new UrlContainer()

@@ -127,9 +127,9 @@ namespace  GrapeCity.Installers.EvteVexWebInstaller.SilentInstallation
                                                         {
                                                             var targetval = Path.Combine(Misc.GetPgmFiles(), @"ComponentOne\ASP.NET MVC Edition\JsIntellisense\c1.intellisense.js");
 
-                                                            RegistryOps.UpdateJsIntelliSense(targetval, "11.0", add: true);
-                                                            RegistryOps.UpdateJsIntelliSense(targetval, "12.0", add: true);
-                                                            RegistryOps.UpdateJsIntelliSense(targetval, "14.0", add: true);
+                                                            RegistryOps.UpdateJsIntelliSense(targetval, "11.0", install: true);
+                                                            RegistryOps.UpdateJsIntelliSense(targetval, "12.0", install: true);
+                                                            RegistryOps.UpdateJsIntelliSense(targetval, "14.0", install: true);
 
                                                             Global.AddToXmlLog("Updating JSIntellisense", "true", Global.AddProductNodeToLog("Common"));
 

@@ -426,9 +426,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
                 {
                     currentUserPopulate = GetAlreadyInstalledProducts(key);
                 }
-                // Uses the Wow6432Node branch when Common.CheckIf64 returns true, giving
+                // Uses the Wow6432Node branch when Misc.CheckIf64 returns true, giving
                 // SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall.
-                var LMRegistry = $@"{(Common.CheckIf64() ? "SOFTWARE\\Wow6432Node" : "SOFTWARE")}";
+                var LMRegistry = $@"{(Misc.CheckIf64() ? "SOFTWARE\\Wow6432Node" : "SOFTWARE")}";
                 key = Registry.LocalMachine.OpenSubKey(LMRegistry + "\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
                 if (key != null)
                 {

@@ -52,7 +52,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
       
                    
       this.Loaded +=new RoutedEventHandler(CustomerRegistrationPage_Loaded);
-      _onInternet = CustomerRegistrationOps.CheckIfOnInternet();
+      _onInternet = ServiceInteractionOps.CheckIfOnInternet();
 
       ProxyPanel.Visibility = _onInternet
                                 ? Visibility.Hidden

@@ -42,7 +42,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
             showProgress(true);
             vrsntxtblk.Text = vrsntxtblk1.Text = XmlOps.GetVersion();
             Loaded += CustomerSignIn_Loaded;
-            _onInternet = CustomerRegistrationOps.CheckIfOnInternet();
+            _onInternet = ServiceInteractionOps.CheckIfOnInternet();
             ProxyPanel.Visibility = _onInternet ? Visibility.Hidden : Visibility.Visible;
             GraphicOps.AnimateSize(720, 1000, AnimationMode.Medium);
         }
@@ -68,7 +68,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
             InitializeComponent();
             showProgress(true);
             Loaded += CustomerSignIn_Loaded;
-            bool connected = CustomerRegistrationOps.CheckIfOnInternet();
+            bool connected = ServiceInteractionOps.CheckIfOnInternet();
             this._onInternet = connected;
             GraphicOps.AnimateSize(800, 920, AnimationMode.Medium);
         }

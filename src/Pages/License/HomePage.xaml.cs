@@ -128,14 +128,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.License
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
             var activationProcess = Global.ActivationProcess;
-            if (activationProcess.Action!=ActivationAction.Expiry && activationProcess.Action!=ActivationAction.Deactivate)
+            if (activationProcess.Action!=ActivationAction.Trial && activationProcess.Action!=ActivationAction.Deactivate)
             {
                 activationProcess.UserDetail = new Containers.PersonalDetail();
                 activationProcess.UserDetail.CompanyName = this.txtCompany.Child.Text;
                 activationProcess.UserDetail.Name = this.txtName.Child.Text;
                 activationProcess.UserDetail.Key = this.txtKey.Child.Text;
-                this.CheckRequiredFields();
-                this.GetInfo();
+                if (this.CheckRequiredFields())
+                    this.GetInfo();
             }
             else
             {

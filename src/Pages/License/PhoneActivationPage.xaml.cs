@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using GrapeCity.Installers.EvteVexWebInstaller.Operations;
 using GrapeCity.Installers.EvteVexWebInstaller.Variables;
-using GrapeCity.Installers.EvteVexWebInstaller.Interfaces;
 using System.Diagnostics;
 using System.Windows.Threading;
 
