@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Resources;
+using System.Security.AccessControl;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -189,12 +190,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         /// <summary>
         /// True when no Windows Installer transaction is running (Windows Installer holds the
-        /// Global\_MSIExecute mutex while it runs one).
+        /// Global\_MSIExecute mutex while it runs one). Only Synchronize is asked for: opening it
+        /// with the default rights can be refused and would throw.
         /// </summary>
         internal static bool IsmsiNotRuning()
         {
             Mutex msiMutex;
-            if (!Mutex.TryOpenExisting(@"Global\_MSIExecute", out msiMutex))
+            if (!Mutex.TryOpenExisting(@"Global\_MSIExecute", MutexRights.Synchronize, out msiMutex))
                 return true;
             msiMutex.Dispose();
             return false;
