@@ -240,8 +240,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         private static void RemoveTree(string dir)
         {
             if (!Directory.Exists(dir)) return;
-            foreach (var file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-                File.SetAttributes(file, FileAttributes.Normal);
+            FileOps.RemoveReadOnly(dir);
             Directory.Delete(dir, true);
         }
     }
