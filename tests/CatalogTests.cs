@@ -58,7 +58,7 @@ namespace EvteVexInstaller.Tests
         {
             var programFiles = Path.Combine(Path.GetTempPath(), "ProgramFiles");
             Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
-            var extract = Catalog().Descendants("Product").Single().Descendants("extract").Single();
+            var extract = Catalog().Descendants("Product").Single(p => p.Attribute("displnm").Value == "Sample Controls").Descendants("extract").Single();
             var path = "";
 
             var root = XmlOps.GetRoot(extract, ref path, new VSVersions());

@@ -95,14 +95,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         }
 
         /// <summary>
-        /// With true (from App): shows the splash, loads the catalog and the installed products, then runs
-        /// the silent flow or opens HomeWindow; InternetErrorWindow when the catalog can't be loaded.
+        /// With true (from App): shows the splash (not in silent mode), loads the catalog and the installed
+        /// products, then runs the silent flow or opens HomeWindow; InternetErrorWindow when the catalog
+        /// can't be loaded, or in silent mode the failure is logged and the installer ends.
         /// With false (from InternetErrorInfoPage, after new proxy settings): loads again and navigates
-        /// the given service to the page HomeWindow would open.
+        /// the given service to the page HomeWindow would open, or says that the catalog still can't be loaded.
         /// </summary>
         internal static void startInstallation(bool firstStart, NavigationService navigationService = null)
         {
-            if (firstStart)
+            if (firstStart && Global.InstlUiMode != InstallUiMode.Silent)
                 Global.GlobalSplash.Show(true);
             Global.ProductXml = null;
             try
@@ -113,8 +114,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             {
                 Global.AddToXmlLog("Loading products", "false");
                 Global.AddToXmlLog("Exception", ex.Message);
-                if (firstStart)
+                if (Global.InstlUiMode == InstallUiMode.Silent)
+                    new MainOperation().ErrorShutDown("ProductCatalogLoadError");
+                else if (firstStart)
                     new InternetErrorWindow().Show();
+                else
+                    ShowOk("Error", "ProductCatalogLoadError");
                 return;
             }
             Global.PopulateInstalledGrapeCityProducts();
@@ -203,24 +208,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         }
 
         /// <summary>
-        /// A file:// name is live when the exe embeds that resource; an http(s) link when it answers.
+        /// A file:// name is live when the exe embeds that resource.
         /// </summary>
         internal static bool CheckIfLinkLive(string url)
         {
-            if (url.StartsWith("file://"))
-                return typeof(Common).Assembly.GetManifestResourceInfo(url.Replace("file://", "").Trim()) != null;
-            try
-            {
-                var request = WebRequest.Create(url);
-                request.Method = "HEAD";
-                request.Proxy = GetProxy();
-                using (request.GetResponse())
-                    return true;
-            }
-            catch (WebException)
-            {
-                return false;
-            }
+            return typeof(Common).Assembly.GetManifestResourceInfo(url.Replace("file://", "").Trim()) != null;
         }
 
         /// <summary>

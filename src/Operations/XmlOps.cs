@@ -111,8 +111,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 XDocument cnfgX = new XDocument();
                 XElement configurationElem = new XElement("configuration");
                 XElement startupElem = new XElement("startup", new XAttribute("useLegacyV2RuntimeActivationPolicy", @"true"));
-                startupElem.Add(new XElement("supportedRuntime", new XAttribute("version", "v2.0.50727")));
                 startupElem.Add(new XElement("supportedRuntime", new XAttribute("version", "v4.0")));
+                startupElem.Add(new XElement("supportedRuntime", new XAttribute("version", "v2.0.50727")));
                 configurationElem.Add(startupElem);
                 cnfgX.Add(configurationElem);
                 cnfgX.Save(flName);

@@ -890,6 +890,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
 
         private void ProcessCompleted(string msg = "", bool threaded = true)
         {
+            Global.OperationsCompleted = true;
             if (Global.ISModifying == true)
             {
                 Global.InstlMode = InstallMode.Modify;
