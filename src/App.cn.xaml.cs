@@ -68,6 +68,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller
 
                 var process = new System.Diagnostics.Process { EnableRaisingEvents = true, StartInfo = startInfo };
 
+                // The elevated copy creates the same named mutex, so this copy gives it up first.
+                _mutex.ReleaseMutex();
+                _mutex.Close();
                 // If the user declines the elevation prompt, Start throws and the failure is only
                 // appended to the InstallMessage text.
                 try

@@ -71,19 +71,25 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
         }
 
         /// <summary>
-        /// Succeeds the progress.
+        /// Succeeds the progress, or shows and logs the failure named by errorKey.
         /// </summary>
-        internal void SucceedProgress()
+        internal void SucceedProgress(string errorKey = null)
         {
             Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
                 prdprgrsbr.Value = 13;
-                prgrsstext.Text = Common.GetResourceString("Success");
-                SuccessDownloadLabel.Visibility = Visibility.Visible;
+                prgrsstext.Text = Common.GetResourceString(errorKey ?? "Success");
+                if (errorKey == null)
+                    SuccessDownloadLabel.Visibility = Visibility.Visible;
+                else
+                {
+                    InstallError.Visibility = Visibility.Visible;
+                    prgrsstext.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
+                }
 
                 PgrLbl.Visibility = Visibility.Hidden;
             }));
-            Global.AddToXmlLog(Global.InstlMode == InstallMode.Install ? "Installing" : "Uninstalling", "true", Global.AddProductNodeToLog("Common"));
+            Global.AddToXmlLog(Global.InstlMode == InstallMode.Install ? "Installing" : "Uninstalling", (errorKey == null).ToString().ToLower(), Global.AddProductNodeToLog("Common"));
             OnProgressCompleted(EventArgs.Empty);
         }
 
@@ -134,7 +140,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
             catch
             {
                 Global.InstallUninstallError = true;
-                SucceedProgress();
+                SucceedProgress("UnInstallationErrored");
             }
         }
 
@@ -149,7 +155,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
 
                 AddProgress(Common.GetResourceString("UnZipping"));
                 // Commencing un zip operation now - 
-                UnZip.UnZipFiles(Global.CommonProductContainers.FirstOrDefault(), Path.Combine(Global.DownloadLoc, "7za.exe"), true);
+                if (!UnZip.UnZipFiles(Global.CommonProductContainers.FirstOrDefault(), Path.Combine(Global.DownloadLoc, "7za.exe"), true))
+                    throw new Exception();
 
              
 
@@ -241,7 +248,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
             catch
             {
                 Global.InstallUninstallError = true;
-                SucceedProgress();
+                SucceedProgress("InstallationErrored");
             }
         }
 

@@ -76,8 +76,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         {
 
             Global.InstlMode = InstallMode.Repair;
-            if (DirectoryOps.CheckIfC1WindowsOpen() && Common.ShowYesNo("Error", "C1WinOpen"))
+            if (DirectoryOps.CheckIfC1WindowsOpen())
             {
+                if (!Common.ShowYesNo("Error", "C1WinOpen")) return;
                 DirectoryOps.KillExplorerProcesses();
             }
 
@@ -111,8 +112,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         private void uninstallbtn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Global.InstlMode = InstallMode.Uninstall;
-            if (DirectoryOps.CheckIfC1WindowsOpen() && Common.ShowYesNo("Error", "C1WinOpen"))
+            if (DirectoryOps.CheckIfC1WindowsOpen())
             {
+                if (!Common.ShowYesNo("Error", "C1WinOpen")) return;
                 DirectoryOps.KillExplorerProcesses();
             }
             if (Common.IsvsClosed())

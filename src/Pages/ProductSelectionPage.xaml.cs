@@ -308,6 +308,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         //
         private void navigatetoEula()
         {
+            RemoveVisual();
             EulaPage page = new EulaPage();
             this.NavigationService.Navigate(page);
         }
@@ -434,11 +435,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                                 var selectedList = checkedProducts != null ? checkedProducts.ToList() : null;
                                 if (selectedList != null && selectedList.Count() != 0)
                                 {
-                                    RemoveVisual();
                                     var installedOlderVerProducts = from p in selectedList where p.TileType == TileTypeEnum.OlderVersion select p;
                                     var olderVerList = installedOlderVerProducts != null ? installedOlderVerProducts.ToList() : null;
                                     if (olderVerList != null && olderVerList.Count() > 0)
                                     {
+                                        RemoveVisual();
                                         ProductUpdateSelectionPage page = new ProductUpdateSelectionPage(selectedList);
                                         this.NavigationService.Navigate(page);
                                     }

@@ -106,6 +106,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         
         private void ProceedInstallation()
         {
+            Global.ProductContainers.Clear();
             foreach (DtiTileControl tile in _allProducts)
             {  
                     Global.AddToLog(Common.GetResourceString("AddingPrdinstallLog"), tile.TileText, null);

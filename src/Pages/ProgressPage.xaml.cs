@@ -259,6 +259,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                         Global.AddToLog("Extracting " + cntainer.Source, "false");
                         if (cntainer.ProductName.Trim().ToLower() == "commonmsi")
                             Global.CommonMSI.Downloaded = false;
+                        else if (!cntainer.ProductName.Trim().ToLower().StartsWith("common"))
+                        {
+                            var pr = Global.ProductContainers.Where(c => c.PrdName == cntainer.ProductName).FirstOrDefault();
+                            if (pr != null)
+                                pr.ErrorDownloaded = true;
+                        }
                         dct.DownloadFailure();
                     }
                 }
@@ -452,6 +458,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                         return;
                     }
                     Global.AddToXmlLog("Downloading " + url.Source, "false");
+                    var failedPrd = Global.ProductContainers.Where(c => c.PrdName == url.ProductName).FirstOrDefault();
+                    if (failedPrd != null)
+                        failedPrd.ErrorDownloaded = true;
                     dct.DownloadFailure();
                 }
             }));
@@ -535,7 +544,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 TotalProgress.Value += 1;
                 if (TotalProgress.Value == TotalProgress.Maximum)
                 {
-                    StartModification(1);
+                    new Thread(() => StartModification(1)).Start();
                 }
             }));
         }
@@ -769,7 +778,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     {
                         msiProgressCntrl.StartInstallation();
                     });
-                    InstallationThread.Start();
+                    if (!msiProduct.ErrorDownloaded)
+                        InstallationThread.Start();
 
 
                 }));

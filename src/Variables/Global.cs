@@ -338,7 +338,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
                         // product entry lacking an attribute being read, skips just that subkey.
                         try
                         {
-                            var grpKey = key.OpenSubKey(grpName);
+                            using var grpKey = key.OpenSubKey(grpName);
                             // Only subkeys whose Publisher, lower-cased, starts with the fixed
                             // prefix and that have a DisplayName go further; one DisplayName,
                             // compared in lower case, is always skipped.

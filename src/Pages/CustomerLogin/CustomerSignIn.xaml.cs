@@ -59,8 +59,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
         {
             (Resources["ProgressStoryboard"] as Storyboard).Begin();
             showProgress(false);
-            Thread loginthread = new Thread(() => Login(this._sentPassword, this._sentuserName));
-            loginthread.Start();
+            _loginthread = new Thread(() => Login(this._sentPassword, this._sentuserName));
+            _loginthread.Start();
         }
 
         public CustomerSignIn(string userName)
