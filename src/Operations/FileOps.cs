@@ -43,6 +43,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         XmlOps.GetRoot(fl, ref destroot, vsVersions);
                         var fileName = Path.Combine(destroot, fl.Attribute("xval").Value);
                         var oldFileName = Path.Combine(destroot, fl.Attribute("xval").Value) + ".old";
+                        if (!File.Exists(oldFileName)) continue;
                         Global.AddToLog(Common.GetResourceString("FromLog"), oldFileName);
                         Global.AddToLog(Common.GetResourceString("ToLog"), fileName);
                         File.Copy(oldFileName, fileName, true);
@@ -94,6 +95,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         }
                         else
                         {
+                            if (!File.Exists(oldFileName)) continue;
                             try
                             {
                                 File.Copy(oldFileName, shxtfileName, true);

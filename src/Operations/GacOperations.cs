@@ -121,6 +121,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         private static void process_Exited(object sender, EventArgs e, ref GacContainer cntr)
         {
+            ((Process)sender).Dispose();
             Global.AddToLog(Common.GetResourceString("GacedLog"), cntr.DllPath);
             cntr.Completed = true;
         }

@@ -34,7 +34,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 args += "/lvex \"" + XmlOps.GetMSILogLocation(prd.PrdName, System.IO.Path.GetFileName(zadr.ZpNm)) + "\"";
                 Global.AddToLog(Common.GetResourceString("RunningMSILog"), zadr.ZpNm);
                 Global.AddToLog(Common.GetResourceString("ArgsLog"), args);
-                var msi = new Process {EnableRaisingEvents = true};
+                using var msi = new Process {EnableRaisingEvents = true};
                 var pinfo = new ProcessStartInfo(cmd, args) {UseShellExecute = false};
                 msi.StartInfo = pinfo;
                 try
@@ -42,6 +42,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     Global.MSIRunning = true;
                     msi.Start();
                     msi.WaitForExit();
+                    CheckExitCode(msi);
                     Global.AddToXmlLog("Installed " + zadr.ZpNm, "true", Global.AddProductNodeToLog(prd.PrdName));
                 }
                 catch (Exception ex)
@@ -76,7 +77,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 args += " /qn ";
                 args += "/lvex \"" + XmlOps.GetMSILogLocation(prd.PrdName, el.Attribute("xval").Value) + "\"";
                 XmlOps.GetMSILogLocation(prd.PrdName, el.Attribute("xval").Value);
-                var msi = new Process {EnableRaisingEvents = true};
+                using var msi = new Process {EnableRaisingEvents = true};
                 var pinfo = new ProcessStartInfo(cmd, args) {UseShellExecute = false};
                 msi.StartInfo = pinfo;
                 try
@@ -84,6 +85,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     Global.MSIRunning = true;
                     msi.Start();
                     msi.WaitForExit();
+                    CheckExitCode(msi, true);
                     Global.AddToXmlLog("UnInstalled " + prd.PrdName, "true", Global.AddProductNodeToLog(prd.PrdName));
                 }
                 catch (Exception ex)
@@ -114,13 +116,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             args += "\"" + Global.CommonMSI.PID + "\"";
             args += " /qn ";
             args += "/lvex \"" + Global.CommonMSI.Log + "\"";
-            var msi = new Process {EnableRaisingEvents = true};
+            using var msi = new Process {EnableRaisingEvents = true};
             var pinfo = new ProcessStartInfo(cmd, args) {UseShellExecute = false};
             msi.StartInfo = pinfo;
             try
             {
                 msi.Start();
                 msi.WaitForExit();
+                CheckExitCode(msi, true);
                 Global.AddToXmlLog("UnInstalled CommonMsi", "true");
             }
             catch (Exception ex)
@@ -155,13 +158,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             args += " /qn ";
             args += "ARPSYSTEMCOMPONENT=\"1\" ";
             args += "/lvex \"" + Global.CommonMSI.Log + "\"";
-            var msi = new Process {EnableRaisingEvents = true};
+            using var msi = new Process {EnableRaisingEvents = true};
             var pinfo = new ProcessStartInfo(cmd, args) {UseShellExecute = false};
             msi.StartInfo = pinfo;
             try
             {
                 msi.Start();
                 msi.WaitForExit();
+                CheckExitCode(msi);
                 Global.AddToXmlLog("Installed CommonMsi", "true");
                 return true;
             }
@@ -171,6 +175,18 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 Global.AddToXmlLog("Exception", ex.Message);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Throws when msiexec failed; 3010 and 1641 are successes that need or start a restart,
+        /// and for an uninstall 1605 means the product is already gone
+        /// </summary>
+        /// <param name="msi">The msiexec process, after it exited</param>
+        /// <param name="uninstall">True for an uninstall</param>
+        private static void CheckExitCode(Process msi, bool uninstall = false)
+        {
+            if (msi.ExitCode != 0 && msi.ExitCode != 3010 && msi.ExitCode != 1641 && !(uninstall && msi.ExitCode == 1605))
+                throw new Exception("msiexec exited with code " + msi.ExitCode);
         }
     }
 }

@@ -458,84 +458,91 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     {
                         Thread thread = new Thread(() =>
                         {
-                            var editionSamplesCnsstr = new EditionSamples();
-                            editionSamplesCnsstr.Edition = direc;
-                            var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("CS"))?.ToList();
-                            if (jsSamples != null && jsSamples.Count() > 0)
+                            try
                             {
-                                var samples = new List<Sample>();
-                                foreach (var readme in jsSamples)
+                                var editionSamplesCnsstr = new EditionSamples();
+                                editionSamplesCnsstr.Edition = direc;
+                                var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("CS"))?.ToList();
+                                if (jsSamples != null && jsSamples.Count() > 0)
                                 {
-                                    string sampleName, descriptionText, detailedDescription;
-                                    var pathsegments = readme.Split(Path.DirectorySeparatorChar);
-                                    if (!pathsegments.Contains("packages") && !pathsegments.Contains("Common"))
+                                    var samples = new List<Sample>();
+                                    foreach (var readme in jsSamples)
                                     {
-                                        var spdir = new FileInfo(readme).Directory.FullName;
-                                        var solutionFilesCnt = Directory.GetFiles(spdir, "*.sln", SearchOption.TopDirectoryOnly)?.Count();
-                                        var projectFilesCnt = Directory.GetFiles(spdir, "*.*proj", SearchOption.TopDirectoryOnly)?.Count();
-                                        if (solutionFilesCnt != null || projectFilesCnt != null)
+                                        string sampleName, descriptionText, detailedDescription;
+                                        var pathsegments = readme.Split(Path.DirectorySeparatorChar);
+                                        if (!pathsegments.Contains("packages") && !pathsegments.Contains("Common"))
                                         {
-                                            var sample = new Sample();
-                                            GetSampleDetails(readme, out sampleName, out descriptionText, out detailedDescription);
-                                            if (!sampleName.StartsWith("--") && !string.IsNullOrEmpty(sampleName))
+                                            var spdir = new FileInfo(readme).Directory.FullName;
+                                            var solutionFilesCnt = Directory.GetFiles(spdir, "*.sln", SearchOption.TopDirectoryOnly)?.Count();
+                                            var projectFilesCnt = Directory.GetFiles(spdir, "*.*proj", SearchOption.TopDirectoryOnly)?.Count();
+                                            if (solutionFilesCnt > 0 || projectFilesCnt > 0)
                                             {
-                                                var existing = samples.Where(s => s.SampleName.ToLower().StartsWith(sampleName.ToLower()))?.ToList();
-                                                if (existing != null && existing.Count() > 0)
+                                                var sample = new Sample();
+                                                GetSampleDetails(readme, out sampleName, out descriptionText, out detailedDescription);
+                                                if (!sampleName.StartsWith("--") && !string.IsNullOrEmpty(sampleName))
                                                 {
-                                                    List<int> ordersAdded = new List<int>();
-                                                    foreach (var item in existing)
+                                                    var existing = samples.Where(s => s.SampleName.ToLower().StartsWith(sampleName.ToLower()))?.ToList();
+                                                    if (existing != null && existing.Count() > 0)
                                                     {
-                                                        var name = item.SampleName;
-                                                        name = name.Replace(sampleName, "").Trim();
-                                                        if (name == "")
+                                                        List<int> ordersAdded = new List<int>();
+                                                        foreach (var item in existing)
                                                         {
-                                                            ordersAdded.Add(0);
-                                                            continue;
+                                                            var name = item.SampleName;
+                                                            name = name.Replace(sampleName, "").Trim();
+                                                            if (name == "")
+                                                            {
+                                                                ordersAdded.Add(0);
+                                                                continue;
+                                                            }
+                                                            else
+                                                            {
+                                                                int val = 0;
+                                                                bool parsed = Int32.TryParse(name, out val);
+                                                                if (parsed) ordersAdded.Add(val);
+                                                            }
                                                         }
+                                                        if (ordersAdded.Count() > 0)
+                                                        {
+                                                            var actualorder = ordersAdded.Max();
+                                                            actualorder++;
+                                                            sampleName = sampleName + actualorder.ToString();
+                                                        }
+                                                    }
+                                                    sample.SampleName = sampleName;
+                                                    sample.Description = descriptionText;
+                                                    sample.DetailedDescription = detailedDescription;
+                                                    sample.CSSolution = GetSolutionFile(spdir);
+                                                    sample.ReadMe = readme;
+                                                    var previewImage = readme.Replace("readme.txt", "screenshot.png");
+                                                    if (File.Exists(previewImage)) sample.PreviewImage = previewImage;
+                                                    var splitted = spdir.Split(Path.DirectorySeparatorChar);
+                                                    var vbdir = "";
+                                                    foreach (var seg in splitted)
+                                                    {
+                                                        if (seg == "CS")
+                                                            vbdir = Path.Combine(vbdir, "VB");
                                                         else
-                                                        {
-                                                            int val = 0;
-                                                            bool parsed = Int32.TryParse(name, out val);
-                                                            if (parsed) ordersAdded.Add(val);
-                                                        }
+                                                            vbdir = Path.Combine(vbdir, seg).Replace(":", ":\\");
                                                     }
-                                                    if (ordersAdded.Count() > 0)
-                                                    {
-                                                        var actualorder = ordersAdded.Max();
-                                                        actualorder++;
-                                                        sampleName = sampleName + actualorder.ToString();
-                                                    }
+                                                    if (Directory.Exists(vbdir)) sample.VBSolution = GetSolutionFile(vbdir);
+                                                    samples.Add(sample);
                                                 }
-                                                sample.SampleName = sampleName;
-                                                sample.Description = descriptionText;
-                                                sample.DetailedDescription = detailedDescription;
-                                                sample.CSSolution = GetSolutionFile(spdir);
-                                                sample.ReadMe = readme;
-                                                var previewImage = readme.Replace("readme.txt", "screenshot.png");
-                                                if (File.Exists(previewImage)) sample.PreviewImage = previewImage;
-                                                var splitted = spdir.Split(Path.DirectorySeparatorChar);
-                                                var vbdir = "";
-                                                foreach (var seg in splitted)
-                                                {
-                                                    if (seg == "CS")
-                                                        vbdir = Path.Combine(vbdir, "VB");
-                                                    else
-                                                        vbdir = Path.Combine(vbdir, seg).Replace(":", ":\\");
-                                                }
-                                                if (Directory.Exists(vbdir)) sample.VBSolution = GetSolutionFile(vbdir);
-                                                samples.Add(sample);
                                             }
                                         }
                                     }
-                                }
-                                if (samples.Count() > 0)
-                                {
-                                    editionSamplesCnsstr.Samples = samples;
-                                    lock (samplesLock)
+                                    if (samples.Count() > 0)
                                     {
-                                        c1Samples.Add(editionSamplesCnsstr);
+                                        editionSamplesCnsstr.Samples = samples;
+                                        lock (samplesLock)
+                                        {
+                                            c1Samples.Add(editionSamplesCnsstr);
+                                        }
                                     }
                                 }
+                            }
+                            catch
+                            {
+
                             }
                             eventHandler.Set();
                         });
@@ -547,150 +554,157 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     {
                         Thread thread = new Thread(() =>
                         {
-                            var folders = System.IO.Directory.GetDirectories(folder, "*.*", SearchOption.TopDirectoryOnly)?.ToList();
-                            if (folders != null)
+                            try
                             {
-                                var editionSamplesCnsstr = new EditionSamples();
-                                editionSamplesCnsstr.Edition = "Wijmo";
-                                List<Sample> samples = new List<Sample>();
-                                foreach (var itemfol in folders)
+                                var folders = System.IO.Directory.GetDirectories(folder, "*.*", SearchOption.TopDirectoryOnly)?.ToList();
+                                if (folders != null)
                                 {
-                                    var dir = new DirectoryInfo(itemfol).Name;
-                                    if (dir.ToLower() == "wijmo5")
+                                    var editionSamplesCnsstr = new EditionSamples();
+                                    editionSamplesCnsstr.Edition = "Wijmo";
+                                    List<Sample> samples = new List<Sample>();
+                                    foreach (var itemfol in folders)
                                     {
-                                        var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("JS"))?.ToList();
-                                        if (jsSamples != null && jsSamples.Count() > 0)
+                                        var dir = new DirectoryInfo(itemfol).Name;
+                                        if (dir.ToLower() == "wijmo5")
                                         {
-                                            foreach (var readme in jsSamples)
+                                            var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("JS"))?.ToList();
+                                            if (jsSamples != null && jsSamples.Count() > 0)
                                             {
-                                                string sampleName;
-                                                if (!readme.Split(Path.DirectorySeparatorChar).Contains("packages"))
+                                                foreach (var readme in jsSamples)
                                                 {
-                                                    var spdir = new FileInfo(readme).Directory.FullName;
-                                                    var sample = new Sample();
-                                                    string descriptionText, detailedDescription;
-                                                    GetSampleDetails(readme, out sampleName, out descriptionText, out detailedDescription);
-                                                    if (!sampleName.StartsWith("--") && !string.IsNullOrEmpty(sampleName))
+                                                    string sampleName;
+                                                    if (!readme.Split(Path.DirectorySeparatorChar).Contains("packages"))
                                                     {
-                                                        var existing = samples.Where(s => s.SampleName.ToLower().StartsWith(sampleName.ToLower()))?.ToList();
-                                                        if (existing != null && existing.Count() > 0)
+                                                        var spdir = new FileInfo(readme).Directory.FullName;
+                                                        var sample = new Sample();
+                                                        string descriptionText, detailedDescription;
+                                                        GetSampleDetails(readme, out sampleName, out descriptionText, out detailedDescription);
+                                                        if (!sampleName.StartsWith("--") && !string.IsNullOrEmpty(sampleName))
                                                         {
-                                                            List<int> ordersAdded = new List<int>();
-                                                            foreach (var item in existing)
+                                                            var existing = samples.Where(s => s.SampleName.ToLower().StartsWith(sampleName.ToLower()))?.ToList();
+                                                            if (existing != null && existing.Count() > 0)
                                                             {
-                                                                var name = item.SampleName;
-                                                                name = name.Replace(sampleName, "").Trim();
-                                                                if (name == "")
+                                                                List<int> ordersAdded = new List<int>();
+                                                                foreach (var item in existing)
                                                                 {
-                                                                    ordersAdded.Add(0);
-                                                                    continue;
+                                                                    var name = item.SampleName;
+                                                                    name = name.Replace(sampleName, "").Trim();
+                                                                    if (name == "")
+                                                                    {
+                                                                        ordersAdded.Add(0);
+                                                                        continue;
+                                                                    }
+                                                                    else
+                                                                    {
+                                                                        int val = 0;
+                                                                        bool parsed = Int32.TryParse(name, out val);
+                                                                        if (parsed) ordersAdded.Add(val);
+                                                                    }
                                                                 }
+                                                                if (ordersAdded.Count() > 0)
+                                                                {
+                                                                    var actualorder = ordersAdded.Max();
+                                                                    actualorder++;
+                                                                    sampleName = sampleName + actualorder.ToString();
+                                                                }
+                                                            }
+                                                            sample.SampleName = sampleName;
+                                                            sample.Description = descriptionText;
+                                                            sample.DetailedDescription = detailedDescription;
+                                                            if (!string.IsNullOrEmpty(GetSolutionFile(spdir)))
+                                                                sample.JSSolution = GetSolutionFile(spdir);
+                                                            else sample.SampleDir = spdir;
+                                                            sample.ReadMe = readme;
+                                                            var previewImage = readme.Replace("readme.txt", "screenshot.png");
+                                                            if (File.Exists(previewImage)) sample.PreviewImage = previewImage;
+                                                            var splitted = readme.Split(Path.DirectorySeparatorChar);
+                                                            var tsdir = "";
+                                                            foreach (var seg in splitted)
+                                                            {
+                                                                if (seg == "JS")
+                                                                    tsdir = Path.Combine(tsdir, "TS");
                                                                 else
+                                                                    tsdir = Path.Combine(tsdir, seg).Replace(":", ":\\");
+                                                            }
+                                                            if (File.Exists(tsdir)) sample.TSSolution = GetSolutionFile(new FileInfo(tsdir).Directory.FullName);
+                                                            samples.Add(sample);
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        if (dir.ToLower() == "wijmo3")
+                                        {
+                                            var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories)?.ToList();
+                                            if (jsSamples != null && jsSamples.Count() > 0)
+                                            {
+                                                foreach (var readme in jsSamples)
+                                                {
+                                                    string sampleName;
+                                                    if (!readme.Split(Path.DirectorySeparatorChar).Contains("packages"))
+                                                    {
+                                                        var spdir = new FileInfo(readme).Directory.FullName;
+                                                        var sample = new Sample();
+                                                        string descriptionText, detailedDescription;
+                                                        GetSampleDetails(readme, out sampleName, out descriptionText, out detailedDescription);
+                                                        if (!sampleName.StartsWith("--") && !string.IsNullOrEmpty(sampleName))
+                                                        {
+                                                            var existing = samples.Where(s => s.SampleName.ToLower().StartsWith(sampleName.ToLower()))?.ToList();
+                                                            if (existing != null && existing.Count() > 0)
+                                                            {
+                                                                List<int> ordersAdded = new List<int>();
+                                                                foreach (var item in existing)
                                                                 {
-                                                                    int val = 0;
-                                                                    bool parsed = Int32.TryParse(name, out val);
-                                                                    if (parsed) ordersAdded.Add(val);
+                                                                    var name = item.SampleName;
+                                                                    name = name.Replace(sampleName, "").Trim();
+                                                                    if (name == "")
+                                                                    {
+                                                                        ordersAdded.Add(0);
+                                                                        continue;
+                                                                    }
+                                                                    else
+                                                                    {
+                                                                        int val = 0;
+                                                                        bool parsed = Int32.TryParse(name, out val);
+                                                                        if (parsed) ordersAdded.Add(val);
+                                                                    }
+                                                                }
+                                                                if (ordersAdded.Count() > 0)
+                                                                {
+                                                                    var actualorder = ordersAdded.Max();
+                                                                    actualorder++;
+                                                                    sampleName = sampleName + actualorder.ToString();
                                                                 }
                                                             }
-                                                            if (ordersAdded.Count() > 0)
-                                                            {
-                                                                var actualorder = ordersAdded.Max();
-                                                                actualorder++;
-                                                                sampleName = sampleName + actualorder.ToString();
-                                                            }
+                                                            sample.SampleName = sampleName;
+                                                            sample.Description = descriptionText;
+                                                            sample.DetailedDescription = detailedDescription;
+                                                            if (!string.IsNullOrEmpty(GetSolutionFile(spdir)))
+                                                                sample.JSSolution = GetSolutionFile(spdir);
+                                                            else sample.SampleDir = spdir;
+                                                            sample.ReadMe = readme;
+                                                            var previewImage = readme.Replace("readme.txt", "screenshot.png");
+                                                            if (File.Exists(previewImage)) sample.PreviewImage = previewImage;
+                                                            samples.Add(sample);
                                                         }
-                                                        sample.SampleName = sampleName;
-                                                        sample.Description = descriptionText;
-                                                        sample.DetailedDescription = detailedDescription;
-                                                        if (!string.IsNullOrEmpty(GetSolutionFile(spdir)))
-                                                            sample.JSSolution = GetSolutionFile(spdir);
-                                                        else sample.SampleDir = spdir;
-                                                        sample.ReadMe = readme;
-                                                        var previewImage = readme.Replace("readme.txt", "screenshot.png");
-                                                        if (File.Exists(previewImage)) sample.PreviewImage = previewImage;
-                                                        var splitted = readme.Split(Path.DirectorySeparatorChar);
-                                                        var tsdir = "";
-                                                        foreach (var seg in splitted)
-                                                        {
-                                                            if (seg == "JS")
-                                                                tsdir = Path.Combine(tsdir, "TS");
-                                                            else
-                                                                tsdir = Path.Combine(tsdir, seg).Replace(":", ":\\");
-                                                        }
-                                                        if (File.Exists(tsdir)) sample.TSSolution = GetSolutionFile(new FileInfo(tsdir).Directory.FullName);
-                                                        samples.Add(sample);
                                                     }
                                                 }
                                             }
                                         }
                                     }
-                                    if (dir.ToLower() == "wijmo3")
+                                    if (samples.Count() > 0)
                                     {
-                                        var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories)?.ToList();
-                                        if (jsSamples != null && jsSamples.Count() > 0)
+                                        editionSamplesCnsstr.Samples = samples;
+                                        lock (samplesLock)
                                         {
-                                            foreach (var readme in jsSamples)
-                                            {
-                                                string sampleName;
-                                                if (!readme.Split(Path.DirectorySeparatorChar).Contains("packages"))
-                                                {
-                                                    var spdir = new FileInfo(readme).Directory.FullName;
-                                                    var sample = new Sample();
-                                                    string descriptionText, detailedDescription;
-                                                    GetSampleDetails(readme, out sampleName, out descriptionText, out detailedDescription);
-                                                    if (!sampleName.StartsWith("--") && !string.IsNullOrEmpty(sampleName))
-                                                    {
-                                                        var existing = samples.Where(s => s.SampleName.ToLower().StartsWith(sampleName.ToLower()))?.ToList();
-                                                        if (existing != null && existing.Count() > 0)
-                                                        {
-                                                            List<int> ordersAdded = new List<int>();
-                                                            foreach (var item in existing)
-                                                            {
-                                                                var name = item.SampleName;
-                                                                name = name.Replace(sampleName, "").Trim();
-                                                                if (name == "")
-                                                                {
-                                                                    ordersAdded.Add(0);
-                                                                    continue;
-                                                                }
-                                                                else
-                                                                {
-                                                                    int val = 0;
-                                                                    bool parsed = Int32.TryParse(name, out val);
-                                                                    if (parsed) ordersAdded.Add(val);
-                                                                }
-                                                            }
-                                                            if (ordersAdded.Count() > 0)
-                                                            {
-                                                                var actualorder = ordersAdded.Max();
-                                                                actualorder++;
-                                                                sampleName = sampleName + actualorder.ToString();
-                                                            }
-                                                        }
-                                                        sample.SampleName = sampleName;
-                                                        sample.Description = descriptionText;
-                                                        sample.DetailedDescription = detailedDescription;
-                                                        if (!string.IsNullOrEmpty(GetSolutionFile(spdir)))
-                                                            sample.JSSolution = GetSolutionFile(spdir);
-                                                        else sample.SampleDir = spdir;
-                                                        sample.ReadMe = readme;
-                                                        var previewImage = readme.Replace("readme.txt", "screenshot.png");
-                                                        if (File.Exists(previewImage)) sample.PreviewImage = previewImage;
-                                                        samples.Add(sample);
-                                                    }
-                                                }
-                                            }
+                                            c1Samples.Add(editionSamplesCnsstr);
                                         }
                                     }
                                 }
-                                if (samples.Count() > 0)
-                                {
-                                    editionSamplesCnsstr.Samples = samples;
-                                    lock (samplesLock)
-                                    {
-                                        c1Samples.Add(editionSamplesCnsstr);
-                                    }
-                                }
+                            }
+                            catch
+                            {
+
                             }
                             eventHandler.Set();
                         });

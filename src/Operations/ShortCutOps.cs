@@ -76,7 +76,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         int? count = x == null ? null : (int?)x.Count();
                         if (count != null)
                         {
-                            condpass = count > 0;
+                            condpass = condpass && count > 0;
                         }
                     }
                 }
@@ -182,7 +182,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 string shrtNm = "VelteNor";
                 string shrtLoc = Path.Combine(Misc.GetProgramDataPath(),
                                    @"Microsoft\Windows\Start Menu\Programs");
-                string targetFileLocation = @"C:\Windows\explorer.exe";
+                string targetFileLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe");
                 string arg = Path.Combine(Misc.GetPgmFiles(), @"VelteNor\C1StartMenu\");
                 string wrkdr = Path.Combine(Misc.GetPgmFiles(), @"VelteNor\C1StartMenu\");
                 string oldshrt = Path.Combine(shrtLoc, @"VelteNor.lnk");

@@ -51,9 +51,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             var process = new Process();
             process.EnableRaisingEvents = true;
             process.Exited += ((sender, e) => process_Exited(sender, e, zpfl, cntrs));
-            process.ErrorDataReceived += ((sender, e) => process_ErrorDataReceived(sender, e, zpfl, cntrs));
+            process.ErrorDataReceived += ((sender, e) => { if (e.Data != null) process_ErrorDataReceived(sender, e, zpfl, cntrs); });
 
-            var startInfo = new ProcessStartInfo();
+            var startInfo = new ProcessStartInfo { UseShellExecute = false, RedirectStandardError = true };
 
             if (!Global.DisplayUnzipping)
             {
@@ -76,6 +76,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             try
             {
                 process.Start();
+                process.BeginErrorReadLine();
 
                 Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "true", tempelt);
             }
@@ -95,8 +96,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         private static void process_Exited(object sender, EventArgs e, string zpnm, List<ZipContainer> ctrs)
         {
-            ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().Completed = true;
+            using var process = (Process)sender;
+            if (process.ExitCode != 0)
+            {
+                process_ErrorDataReceived(sender, e, zpnm, ctrs);
+                return;
+            }
             FileOps.RemoveReadOnly(ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().XPath);
+            ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().Completed = true;
             Global.AddToLog(Common.GetResourceString("SuccessZipLog"), "");
             Global.AddToLog(Common.GetResourceString("FromLog"), ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().ZpNm);
             Global.AddToLog(Common.GetResourceString("ToLog"), ctrs.Where((c) => c.ZpNm == zpnm).FirstOrDefault().XPath);

@@ -115,7 +115,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     Message = Common.GetResourceString("Uninstalling") + " " + prd.PrdName
                 });
 
-                MSIOps.Uninstall(prd);
+                prd.ErrorInstalled = !MSIOps.Uninstall(prd);
             }
         }
 
@@ -190,11 +190,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             {
                 var thrd = new CustomThread(new ThreadStart(() =>
                 {
-                    noOfThreads++;
-                    NoOfThreadsOnWork++;
+                    Interlocked.Increment(ref NoOfThreadsOnWork);
                     //Invoking a delegate. This delegate will be passed here to trigger each thrad from thread pool.
                     functionName(prms);
-                    NoOfThreadsOnWork--;
+                    Interlocked.Decrement(ref NoOfThreadsOnWork);
                 }))
                 {
                     //Setting threads affinity to avaialble processors in system.
@@ -206,7 +205,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     //Setting thread name, 
                     ManagedThread =
                     {
-                        Name = "thread" + noOfThreads,
+                        Name = "thread" + ++noOfThreads,
                         Priority = ThreadPriority.Normal
                     }
                 };

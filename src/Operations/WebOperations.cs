@@ -33,7 +33,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             if (ele.Attribute("xval") != null)
                                 fl = ele.Attribute("xval").Value;
                             else
-                                fl = new Uri(ress).Segments.Last().Trim();
+                                fl = ele.Attribute("value").Value;
 
                             var fldl = Path.Combine(Global.DownloadLoc, fl);
                             var xpath = "";
@@ -65,7 +65,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 return false;
             //replace file and uri
             Global.CommonMSI.Source = Global.CommonMSI.Source.Replace("file://", "").Trim();
-            var strreturn = Assembly.GetExecutingAssembly().GetManifestResourceStream(Global.CommonMSI.Source);
+            using var strreturn = Assembly.GetExecutingAssembly().GetManifestResourceStream(Global.CommonMSI.Source);
             if (strreturn == null)
             {
                 Global.AddToXmlLog("Extracting " + Global.CommonMSI.Source, "false");
@@ -75,7 +75,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             {
                 if (File.Exists(Global.CommonMSI.Destination))
                     File.Delete(Global.CommonMSI.Destination);
-                var fs = new FileStream(Global.CommonMSI.Destination, FileMode.Create);
+                using var fs = new FileStream(Global.CommonMSI.Destination, FileMode.Create);
                 var bufferSize = 8192;
                 var bytesRead = 0;
                 var array = new byte[bufferSize];
@@ -90,7 +90,6 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 if (fs != null)
                 {
                     fs.Close();
-                    fs = null;
                 }
                 else
                     throw new Exception("File is null");
@@ -169,7 +168,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         if (element.Attribute("xval") != null)
                             fl = element.Attribute("xval").Value;
                         else
-                            fl = new Uri(ress).Segments.Last().Trim();
+                            fl = element.Attribute("value").Value;
 
                         var fldl = Path.Combine(Global.DownloadLoc, fl);
                         var xpath = "";
@@ -179,7 +178,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             Destination = fldl,
                             DownloadCompleted = false,
                             Source = new Uri(ress),
-                            FileName = new Uri(ress).Segments.Last().Trim(),
+                            FileName = new FileInfo(fldl).Name,
                             ExtractLoc = xpath,
                             ProductName = "Common"
                         });
@@ -241,7 +240,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             if (element.Attribute("xval") != null)
                                 fl = element.Attribute("xval").Value;
                             else
-                                fl = new Uri(ress).Segments.Last().Trim();
+                                fl = element.Attribute("value").Value;
 
                             var fldl = Path.Combine(Global.DownloadLoc, fl);
                             var xpath = "";
@@ -251,7 +250,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                 Destination = fldl,
                                 DownloadCompleted = false,
                                 Source = new Uri(ress),
-                                FileName = new Uri(ress).Segments.Last().Trim(),
+                                FileName = new FileInfo(fldl).Name,
                                 ExtractLoc = xpath
                             });
                         }
@@ -324,7 +323,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             if (ele.Attribute("xval") != null)
                                 fl = ele.Attribute("xval").Value;
                             else
-                                fl = new Uri(ress).Segments.Last().Trim();
+                                fl = ele.Attribute("value").Value;
 
                             var fldl = Path.Combine(Global.DownloadLoc, fl);
                             var xpath = "";

@@ -14,7 +14,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         static private void ExtractResourceToFile(string otrnm, Stream ms)
         {
             File.Delete(otrnm);
-            FileStream outFile = new FileStream(otrnm, FileMode.Create);
+            using FileStream outFile = new FileStream(otrnm, FileMode.Create);
             int readCount = 0;
             const int bufSize = 0x2000;
             byte[] buffer = new byte[bufSize];
@@ -24,14 +24,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 if (readCount > 0)
                     outFile.Write(buffer, 0, readCount);
             } while (readCount == buffer.Length);
-            if (outFile != null) { outFile.Close(); outFile = null; }
+            if (outFile != null) { outFile.Close(); }
         }
 
         internal static bool ExtractResourceByName(string dir, string rnm, string outrnm = "", bool always = false)
         {
             bool extracted = true;
             rnm = rnm.Replace("file://", "").Trim();
-            Stream ms = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(rnm);
+            using Stream ms = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(rnm);
             string ed = string.IsNullOrEmpty(outrnm) ? System.IO.Path.Combine(dir, rnm) : System.IO.Path.Combine(dir, outrnm);
 
             if (ms != null)
@@ -60,7 +60,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             }
                             catch
                             {
-                                
+                                throw;
                             }
                         }
                         else
@@ -91,7 +91,6 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 Global.AddToXmlLog("Exception", "The stream is null");
                 extracted = false;
             }
-            ms = null;
             return extracted;
         }
           
