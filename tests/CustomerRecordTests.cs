@@ -70,6 +70,18 @@ namespace EvteVexInstaller.Tests
         }
 
         [Fact]
+        public void RecordWithoutCustomerIdGivesNoCustomer()
+        {
+            RegistryOps.CreateUID(XmlOps.CreateUIDDoc(new List<XmlContainer>
+            {
+                new XmlContainer { Name = "MachineID", Val = Guid.NewGuid().ToString() },
+                new XmlContainer { Name = "LastUpdateDate", Val = DateTime.Now.ToString() }
+            }));
+
+            Assert.Equal(0, RegistryOps.GetCustomerID());
+        }
+
+        [Fact]
         public void NoRecordRequiresTheLogin()
         {
             using (var key = Registry.CurrentUser.CreateSubKey(RecordKey))

@@ -21,7 +21,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             }
             if (cnd.Contains("VS2K15Installed") && string.IsNullOrEmpty(vSVersions.ISVS2K15))
             {
-                errormsg += Environment.NewLine + Common.GetResourceString("VS2015Error");
+                errormsg += string.IsNullOrEmpty(errormsg) ? Common.GetResourceString("VS2015Error") : Environment.NewLine + Common.GetResourceString("VS2015Error");
             }
             if (cnd.Contains("ISSL50INSTALLED") && string.IsNullOrEmpty(Misc.GetIfSlv5()))
             {

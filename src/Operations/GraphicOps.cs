@@ -103,7 +103,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             catch
             {
             }
-            var wst = Screen.AllScreens[screen];
+            var wst = screen == 0 ? Screen.PrimaryScreen : Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(((App)System.Windows.Application.Current).MainWindow).Handle);
             var width = ((App)System.Windows.Application.Current).MainWindow.Width;
             var height = ((App)System.Windows.Application.Current).MainWindow.Height;
             ((App)System.Windows.Application.Current).MainWindow.Left = (wst.WorkingArea.Width - width) / 2 + wst.WorkingArea.Left;

@@ -155,7 +155,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             else
                 regAddress = @"SOFTWARE";
             regAddress += @"\Microsoft\Microsoft SDKs\Silverlight\v5.0";
-            var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
+            using var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
             if (key != null)
                 try
                 {
@@ -179,7 +179,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             {
                 using (var registryKey = key.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
                 {
-                    if (registryKey.GetValue("CurrentVersion").ToString() == "6.3")
+                    if (registryKey.GetValue("CurrentVersion").ToString() == "6.3" && registryKey.GetValue("CurrentMajorVersionNumber") == null)
                         as4 = "6.3";
                 }
             }
@@ -286,7 +286,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v2.0"
                                  : @"SOFTWARE\Microsoft\Help\v2.0";
-            var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
+            using var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
             if (key != null)
                 try
                 {
@@ -310,7 +310,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v1.0"
                                  : @"SOFTWARE\Microsoft\Help\v1.0";
-            var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
+            using var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
             if (key != null)
                 try
                 {
@@ -333,7 +333,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v1.0"
                                  : @"SOFTWARE\Microsoft\Help\v1.0";
-            var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
+            using var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
             if (key != null)
                 try
                 {
@@ -356,7 +356,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v2.0"
                                  : @"SOFTWARE\Microsoft\Help\v2.0";
-            var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
+            using var key = Registry.LocalMachine.OpenSubKey(regAddress, false);
             if (key != null)
                 try
                 {
@@ -428,16 +428,18 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         public static string CheckIfNET35Installed()
         {
             var as4 = "";
-            using (var versions = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (var versions = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 var versionNames = versions.GetSubKeyNames();
                 foreach (var versionName in versionNames)
                     if (versionName.StartsWith("v3.5"))
-                        if (versions.OpenSubKey(versionName).GetValue("Install", "").ToString() == "1")
-                        {
-                            as4 = "Installed";
-                            break;
-                        }
+                        using (var version = versions.OpenSubKey(versionName))
+                            if (version.GetValue("Install", "").ToString() == "1")
+                            {
+                                as4 = "Installed";
+                                break;
+                            }
             }
             return as4;
         }
@@ -449,16 +451,18 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         public static string CheckIfNET40Installed()
         {
             var as4 = "";
-            using (var versions = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (var versions = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 var versionNames = versions.GetSubKeyNames();
                 foreach (var versionName in versionNames)
                     if (versionName.StartsWith("v4"))
-                        if (versions.OpenSubKey(versionName).GetValue("Install", "").ToString() == "1")
-                        {
-                            as4 = "Installed";
-                            break;
-                        }
+                        using (var version = versions.OpenSubKey(versionName + @"\Full") ?? versions.OpenSubKey(versionName + @"\Client"))
+                            if (version?.GetValue("Install", "").ToString() == "1")
+                            {
+                                as4 = "Installed";
+                                break;
+                            }
             }
             return as4;
         }
@@ -470,19 +474,20 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         public static string CheckIfNET45OrLaterInstalled()
         {
             var as4 = "";
-            using (var versions = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+            using (var versions = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 var versionNames = versions.GetSubKeyNames();
                 foreach (var versionName in versionNames)
                     if (versionName.StartsWith("v4"))
                     {
-                        var value = versions.OpenSubKey(versionName);
+                        using var value = versions.OpenSubKey(versionName);
                         var valueNames = value.GetSubKeyNames();
                         foreach (var valueName in valueNames)
                         {
                             if (valueName != "Full")
                                 continue;
-                            var full = value.OpenSubKey(valueName);
+                            using var full = value.OpenSubKey(valueName);
                             if (full == null || string.IsNullOrEmpty(full.GetValue("Release", "").ToString()))
                                 continue;
                             as4 = "Installed";

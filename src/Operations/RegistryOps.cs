@@ -73,7 +73,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             XDocument customerxml = XDocument.Parse(CryptOps.Decrypt(c1keyValue.ToString()));
             if (customerxml.Root.Attribute("TargetService").Value == null) return 0;
             if (customerxml.Root.Attribute("TargetService").Value != TargetService) return 0;
-            string customerKeyId = customerxml.Root.Descendants("Key")?.Where(k => k.Attribute("Name").Value == "CustomerID")?.FirstOrDefault().Attribute("Value")?.Value;
+            string customerKeyId = customerxml.Root.Descendants("Key")?.Where(k => k.Attribute("Name").Value == "CustomerID")?.FirstOrDefault()?.Attribute("Value")?.Value;
             if (customerKeyId != null)
                 return int.Parse(customerKeyId);
             else return 0;
@@ -126,7 +126,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 foreach (XElement product in Global.ProductXml.Root.Descendants("Product"))
                 {
                     string regName = product.Attribute("ControlPanelEntry").Value;
-                    RegistryKey regValue = UninstKey.OpenSubKey(regName);
+                    using RegistryKey regValue = UninstKey.OpenSubKey(regName);
                     if (regValue != null)
                     {
                         amt = amt + (long.Parse(product.Attribute("Size").Value) * 10);
@@ -261,6 +261,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         (tbinstaller.Attribute("type").Value == "VS2012") ? regBase + @"\Microsoft\VisualStudio\11.0" :
                         (tbinstaller.Attribute("type").Value == "VS2013") ? regBase + @"\Microsoft\VisualStudio\12.0" :
                         (tbinstaller.Attribute("type").Value == "VS2015") ? regBase + @"\Microsoft\VisualStudio\14.0" :
+                        (tbinstaller.Attribute("type").Value == "VS2017") ? regBase + @"\Microsoft\VisualStudio\15.0" :
                         "";
                     RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regBase, true);
                     if (regKey != null)
@@ -400,10 +401,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         UninstKey.GetSubKeyNames();
                         foreach (string keyName in UninstKey.GetSubKeyNames())
                         {
-                            RegistryKey unIstkey = UninstKey.OpenSubKey(keyName);
+                            using RegistryKey unIstkey = UninstKey.OpenSubKey(keyName);
                             try
                             {
-                                if (unIstkey.GetValue("DisplayName").ToString() == prd.UninstallString)
+                                if (unIstkey.GetValue("DisplayName")?.ToString() == prd.UninstallString)
                                 {
                                     UninstKey.DeleteSubKeyTree(keyName);
                                 }
@@ -423,10 +424,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     {
                         foreach (string keyName in ModuleKey.GetSubKeyNames())
                         {
-                            RegistryKey moduleKey = ModuleKey.OpenSubKey(keyName);
+                            using RegistryKey moduleKey = ModuleKey.OpenSubKey(keyName);
                             try
                             {
-                                string modulekeyproductname = moduleKey.GetValue("ProductName").ToString();
+                                string modulekeyproductname = moduleKey.GetValue("ProductName")?.ToString();
                                 string unInstallKev = XmlOps.GetProductNode(prd.PrdName).Attribute("ControlPanelEntry").Value;
                                 if (modulekeyproductname == unInstallKev)
                                 {
@@ -997,6 +998,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             if (regkey == null) return;
             string bsKey = regkey.Attribute("bsvalue").Value;
             RegistryKey targetKey = Registry.LocalMachine.OpenSubKey(bsKey, true);
+            if (targetKey == null) return;
             string keyValue = regkey.Attribute("name").Value;
             XElement regvalue = regkey.Descendants("Default").FirstOrDefault();
             string path2loc = regvalue.Attribute("rtdir").Value == "pgmfls" ? Misc.GetPgmFiles() : "";

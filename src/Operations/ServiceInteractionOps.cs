@@ -224,8 +224,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         /// <summary>
         /// CheckIfOnInternet runs first because any proxy it finds is stored in Global and applied
-        /// to the WebClient below. The post to the TransInfoUrl path depends on the out value of
-        /// GetClientToken being non-empty. Upload failures are swallowed.
+        /// to the WebClient below. The post to the TransInfoUrl path happens only when the machine is
+        /// online and GetClientToken succeeds with a non-empty token. Upload failures are swallowed.
         /// </summary>
         internal static void UpdateTransactionInfo(TransactionInfo transinfo)
         {
@@ -236,7 +236,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             string error = string.Empty;
             bool isAuthorized = GetClientToken(out error);
 
-            if (!string.IsNullOrEmpty(error))
+            if (isOnInternet && isAuthorized && !string.IsNullOrEmpty(error))
             {
                 string UrlString = $"{service1Url}/{Common.GetResourceString("TransInfoUrl")}";
                 string serdata = JsonConvertOps.SerializeTransInfo(transinfo);

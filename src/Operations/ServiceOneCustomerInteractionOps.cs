@@ -47,7 +47,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             string UrlString = $"{service1Url}/api/customer/loginforlicense";
             LoginRequest d = new LoginRequest { UserDetails = userName, Password = passWord };
             string serdata = JsonConvertOps.SerializeLoginInfo(d);
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
             if (!string.IsNullOrEmpty(Global.ProxyUri))
             {
                 WebProxy WebProxyObject = new WebProxy(Global.ProxyUri, true)
@@ -87,6 +87,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 Global.AddToXmlLog("Exception", ex.Message);
                 serviceMsg = ex.Message;
                 OnProgressCompleted(EventArgs.Empty);
+                return;
             }
 
             OnProgressCompleted(EventArgs.Empty);
@@ -128,7 +129,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 TelephoneNumber = phone
             };
             string serdata = JsonConvertOps.SerializeCustomerInfo(reqObj);
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
             if (!string.IsNullOrEmpty(Global.ProxyUri))
             {
                 WebProxy WebProxyObject = new WebProxy(Global.ProxyUri, true)

@@ -81,7 +81,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static string GetVersion(string pname)
         {
             string version = String.Empty;
-            var vers = GetProductNode(pname).Attribute("version");
+            var vers = GetProductNode(pname)?.Attribute("version");
             if (vers != null)
             {
                 version = vers.Value;
@@ -91,7 +91,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static string GetSKU(string pname)
         {
             string SKU = string.Empty;
-            var vers = GetProductNode(pname).Attribute("SKU");
+            var vers = GetProductNode(pname)?.Attribute("SKU");
             if (vers != null)
             {
                 SKU = vers.Value;

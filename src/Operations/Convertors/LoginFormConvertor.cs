@@ -26,7 +26,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
                 MailAddress m = new MailAddress(address);
                 var parts = address.Split(new char[] { '@' });
 
-                if (!parts[1].Contains(".") || parts[1].EndsWith("."))
+                if (m.Address != address || !parts[1].Contains(".") || parts[1].EndsWith("."))
                 {
                     throw new Exception();
                 }

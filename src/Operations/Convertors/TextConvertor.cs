@@ -14,9 +14,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
         {
             var address = values[0]?.ToString();
             var pass = values[1]?.ToString();
-            // Convert.ToBoolean gives false for a null value, so an unbound flag skips the proxy
-            // checks.
-            var useproxy = System.Convert.ToBoolean(values[2]);
+            // Anything but a true bool, such as null or the placeholder of an unresolved binding,
+            // skips the proxy checks.
+            var useproxy = values[2] is bool b && b;
             var uri = values[3]?.ToString();
             var dmain = values[4]?.ToString();
             var dmpss = values[5]?.ToString();
