@@ -11,10 +11,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
     static class Xtraction
     {
 
-        static private void ExtractResourceToFile(string otrnm, Stream ms)
+        static private void ExtractResourceToFile(string fileName, Stream ms)
         {
-            File.Delete(otrnm);
-            using FileStream outFile = new FileStream(otrnm, FileMode.Create);
+            File.Delete(fileName);
+            using FileStream outFile = new FileStream(fileName, FileMode.Create);
             int readCount = 0;
             const int bufSize = 0x2000;
             byte[] buffer = new byte[bufSize];
@@ -32,7 +32,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             bool extracted = true;
             rnm = rnm.Replace("file://", "").Trim();
             using Stream ms = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(rnm);
-            string ed = string.IsNullOrEmpty(outrnm) ? System.IO.Path.Combine(dir, rnm) : System.IO.Path.Combine(dir, outrnm);
+            string destination = string.IsNullOrEmpty(outrnm) ? System.IO.Path.Combine(dir, rnm) : System.IO.Path.Combine(dir, outrnm);
 
             if (ms != null)
             {
@@ -41,21 +41,21 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     if (always && !Directory.Exists(dir))
                         Operations.DirectoryOps.CreateDirectory(dir);
                     if (Directory.Exists(dir))
-                        if (File.Exists(ed))
+                        if (File.Exists(destination))
                         {
                             try
                             {
-                                byte[] studyBytes = File.ReadAllBytes(ed);
+                                byte[] fileBytes = File.ReadAllBytes(destination);
                                 byte[] resBytes = new byte[ms.Length];
                                 ms.Read(resBytes, 0, resBytes.Length);
                                 using (SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider())
                                 {
-                                    string studyBytesHash = BitConverter.ToString(sha1.ComputeHash(studyBytes)).Replace("-", string.Empty);
+                                    string fileBytesHash = BitConverter.ToString(sha1.ComputeHash(fileBytes)).Replace("-", string.Empty);
                                     string resBytesHash = BitConverter.ToString(sha1.ComputeHash(resBytes)).Replace("-", string.Empty);
-                                    if (studyBytesHash == resBytesHash)
+                                    if (fileBytesHash == resBytesHash)
                                         return true;
                                     ms.Position = 0;
-                                    ExtractResourceToFile(ed, ms);
+                                    ExtractResourceToFile(destination, ms);
                                 }
                             }
                             catch
@@ -67,7 +67,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         {
                             try
                             {
-                                ExtractResourceToFile(ed, ms);
+                                ExtractResourceToFile(destination, ms);
                                 Variables.Global.AddToXmlLog("Extracting " + rnm + " to " + dir, "true");
                             }
                             catch (Exception ex)
