@@ -96,42 +96,42 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
           
         internal static bool ExtractCommonResources()
         {
-            bool ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Tools.7za.exe", Common.GetResourceString("UnZipper"));
-            Global.AddToXmlLog("Extracting 7z", ex.ToString());
-            if (!ex) return false;
+            bool extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Tools.7za.exe", Common.GetResourceString("UnZipper"));
+            Global.AddToXmlLog("Extracting 7z", extracted.ToString());
+            if (!extracted) return false;
             
-            ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Tools.NuGet.exe", Common.GetResourceString("NuGetexe"));
-            Global.AddToXmlLog("Extracting Nuget", ex.ToString());
-            if (!ex) return false;
+            extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Tools.NuGet.exe", Common.GetResourceString("NuGetexe"));
+            Global.AddToXmlLog("Extracting Nuget", extracted.ToString());
+            if (!extracted) return false;
             
-            ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Tools.FixRDNW.exe", Common.GetResourceString("FixDbExe"));
-            Global.AddToXmlLog("Extracting Fixdb", ex.ToString());
-            if (!ex) return false;
+            extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Tools.FixRDNW.exe", Common.GetResourceString("FixDbExe"));
+            Global.AddToXmlLog("Extracting Fixdb", extracted.ToString());
+            if (!extracted) return false;
 
             if (Misc.IsNet4x())
             {
-                ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.four.gacutil.exe", "gacutil.exe");
-                Global.AddToXmlLog("Extracting Gacutil", ex.ToString());
-                if (!ex) return false;
+                extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.four.gacutil.exe", "gacutil.exe");
+                Global.AddToXmlLog("Extracting Gacutil", extracted.ToString());
+                if (!extracted) return false;
                 
-                ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.four.gacutil.exe.config", "gacutil.exe.config");
-                Global.AddToXmlLog("Extracting Gacutil config", ex.ToString());
-                if (!ex) return false;
+                extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.four.gacutil.exe.config", "gacutil.exe.config");
+                Global.AddToXmlLog("Extracting Gacutil config", extracted.ToString());
+                if (!extracted) return false;
                 
-                ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.four.gacutlrc.dll", "gacutlrc.dll");
-                Global.AddToXmlLog("Extracting Gacutil dll", ex.ToString());
-                if (!ex) return false;
+                extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.four.gacutlrc.dll", "gacutlrc.dll");
+                Global.AddToXmlLog("Extracting Gacutil dll", extracted.ToString());
+                if (!extracted) return false;
 
             }
             else
             {
-                ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.two.gacutil.exe", "gacutil.exe");
-                Global.AddToXmlLog("Extracting Gacutil", ex.ToString());
-                if (!ex) return false;
+                extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.two.gacutil.exe", "gacutil.exe");
+                Global.AddToXmlLog("Extracting Gacutil", extracted.ToString());
+                if (!extracted) return false;
                 
-                ex = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.two.gacutil.exe.config", "gacutil.exe.config");
-                Global.AddToXmlLog("Extracting Gacutil config", ex.ToString());
-                if (!ex) return false;
+                extracted = Xtraction.ExtractResourceByName(Global.DownloadLoc, "GrapeCity.Installers.EvteVexWebInstaller.Gac.two.gacutil.exe.config", "gacutil.exe.config");
+                Global.AddToXmlLog("Extracting Gacutil config", extracted.ToString());
+                if (!extracted) return false;
 
             }
 
