@@ -55,7 +55,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         public static void CreateGlobalShortCuts()
         {
             XElement globalsc = Global.ProductXml.Root.Descendants("Common").FirstOrDefault().Descendants("ShortCuts").FirstOrDefault();
-            string et = System.IO.Path.Combine(Misc.GetCommonFilesPath(), @"VelteNor Icons");
+            string iconPath = System.IO.Path.Combine(Misc.GetCommonFilesPath(), @"VelteNor Icons");
             Global.PopulateInstalledGrapeCityProducts();
             List<GrapeCityProduct> prds = Global.GCInstalledPrds;
             foreach (XElement shrtct in globalsc.Descendants("ShortCut"))
@@ -68,12 +68,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 }
                 if (shrtct.Descendants("productcondition").Any())
                 {
-                    var v = shrtct.Descendants("productcondition");
-                    string productCondition = v == null ? null : v.FirstOrDefault().Value;
+                    var productConditions = shrtct.Descendants("productcondition");
+                    string productCondition = productConditions == null ? null : productConditions.FirstOrDefault().Value;
                     if (productCondition != null && prds != null)
                     {
-                        var x = prds.Where(p => p.DisplayName == productCondition);
-                        int? count = x == null ? null : (int?)x.Count();
+                        var matches = prds.Where(p => p.DisplayName == productCondition);
+                        int? count = matches == null ? null : (int?)matches.Count();
                         if (count != null)
                         {
                             condpass = condpass && count > 0;
@@ -140,7 +140,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     if (shrtct.Descendants("icon").Any())
                     {
                         iconloc = shrtct.Descendants("icon").FirstOrDefault().Value;
-                        iconloc = Path.Combine(et, iconloc);
+                        iconloc = Path.Combine(iconPath, iconloc);
                     }
                     bool sts = CreateShortcut(LongName, shortcutPath, targetFileLocation, arg, wrkdr, iconloc);
                     XElement log = Global.AddProductNodeToLog("Common");
@@ -173,8 +173,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// </summary>
         internal static void CreateWin8Shortcut()
         {
-            string et = System.IO.Path.Combine(Misc.GetCommonFilesPath(), @"VelteNor Icons");
-            et = System.IO.Path.Combine(et, @"C1UniversalIcon.ico");
+            string icon = System.IO.Path.Combine(Misc.GetCommonFilesPath(), @"VelteNor Icons");
+            icon = System.IO.Path.Combine(icon, @"C1UniversalIcon.ico");
             string Win8Ver = Misc.GetWindowsVersion();
             if ((Win8Ver == "6.3") || (Win8Ver == "6.2"))
             {
@@ -195,7 +195,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     Global.AddToXmlLog("Deleting " + oldshrt, "false", log);
                     Global.AddToXmlLog("Exception", ex.Message, log);
                 }
-                bool sts = CreateShortcut(shrtNm, shrtLoc, targetFileLocation, arg, wrkdr, et);
+                bool sts = CreateShortcut(shrtNm, shrtLoc, targetFileLocation, arg, wrkdr, icon);
                 if (!sts)
                 {
                     Global.AddToXmlLog("Creating Win8 Shorcuts", "false", log);
