@@ -234,7 +234,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// </summary>
         /// <param name="shtct">The set of shortcut XElement</param>
         /// <param name="iconpath">The path of the icon</param>
-        private static bool CreateDShortcut(XElement shtct, string iconpath, VSVersions ver)
+        private static bool CreateProductShortcut(XElement shtct, string iconpath, VSVersions ver)
         {
             string iconloc = "";
             string LongName = shtct.Attribute("LongName").Value;
@@ -314,7 +314,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         bool issuccessful = CheckConditions.Check(condition, out msg);
                         if (issuccessful)
                         {
-                            bool isSuccess = CreateDShortcut(elem, iconpath, ver);
+                            bool isSuccess = CreateProductShortcut(elem, iconpath, ver);
                             if (!isSuccess)
                             {
                                 Global.AddToXmlLog("Creating ShortCut " + elem.Attribute("LongName").Value, "false", log);
@@ -325,7 +325,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     }
                     else
                     {
-                        bool isSuccess = CreateDShortcut(elem, iconpath, ver);
+                        bool isSuccess = CreateProductShortcut(elem, iconpath, ver);
                         if (!isSuccess)
                         {
                             Global.AddToXmlLog("Creating ShortCut " + elem.Attribute("LongName").Value, "false", log);
