@@ -19,15 +19,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static bool UnZipFiles(ProductContainer prd, string zpexe, bool autooverwrite = false)
         {
             bool result = true;
-            foreach (var conta in prd.ZipContainers)
+            foreach (var zip in prd.ZipContainers)
             {
-                if (Path.IsPathRooted(conta.XPath))
+                if (Path.IsPathRooted(zip.XPath))
                 {
-                    Run7Zip(conta.ZpNm, prd.PrdName, conta.XPath, zpexe, prd.ZipContainers, autooverwrite);
+                    Run7Zip(zip.ZpNm, prd.PrdName, zip.XPath, zpexe, prd.ZipContainers, autooverwrite);
                 }
                 else
                 {
-                    conta.Completed = true;
+                    zip.Completed = true;
                 }
             }
 
@@ -47,7 +47,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         public static void Run7Zip(string zpfl, string pname, string outloc, string svnzpexe, List<ZipContainer> cntrs, bool autooverwrite = false)
         {
-            var tempelt = Global.AddProductNodeToLog(pname); //For xml logging purpose only.
+            var productlog = Global.AddProductNodeToLog(pname); //For xml logging purpose only.
             var process = new Process();
             process.EnableRaisingEvents = true;
             process.Exited += ((sender, e) => process_Exited(sender, e, zpfl, cntrs));
@@ -78,12 +78,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 process.Start();
                 process.BeginErrorReadLine();
 
-                Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "true", tempelt);
+                Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "true", productlog);
             }
             catch (Exception e)
             {
-                Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "false", tempelt);
-                Global.AddToXmlLog("Exception", e.Message, tempelt);
+                Global.AddToXmlLog("Unzipping " + zpfl + " to " + outloc, "false", productlog);
+                Global.AddToXmlLog("Exception", e.Message, productlog);
 
                 var failed = cntrs.Where((c) => c.ZpNm == zpfl).FirstOrDefault();
                 if (failed != null)
