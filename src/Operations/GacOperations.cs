@@ -74,14 +74,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static void CallGac(string gc, string prdName, string dll, bool install, ref List<GacContainer> cntrs)
         {
             var productlog = Global.AddProductNodeToLog(prdName);
-            string commandName = gc;
             var process = new Process() { EnableRaisingEvents = true };
 
             var cntr = cntrs.FirstOrDefault(o => o.DllPath == dll);
             process.Exited += (sender, e) => process_Exited(sender, e, ref cntr);
             process.ErrorDataReceived += (sender, e) => process_ErrorDataReceived(sender, e, ref cntr);
 
-            var strtInfo = new ProcessStartInfo { FileName = commandName };
+            var strtInfo = new ProcessStartInfo { FileName = gc };
             if (install)
             {
                 strtInfo.Arguments = "/i \"" + dll + "\"";

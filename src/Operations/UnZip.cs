@@ -18,7 +18,6 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         //This function trigger the 7-Zip in a thread and create a new process -> 7-Zip.exe.
         internal static bool UnZipFiles(ProductContainer prd, string zpexe, bool autooverwrite = false)
         {
-            bool result = true;
             foreach (var zip in prd.ZipContainers)
             {
                 if (Path.IsPathRooted(zip.XPath))
@@ -41,7 +40,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 return false;
             }
 
-            return result;
+            return true;
         }
 
 
