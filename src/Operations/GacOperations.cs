@@ -71,7 +71,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             return true;
         }
 
-        internal static void CallGac(string gc, string prdName, string dll, bool install, ref List<GacContainer> cntrs)
+        internal static void CallGac(string gacPath, string prdName, string dll, bool install, ref List<GacContainer> cntrs)
         {
             var productlog = Global.AddProductNodeToLog(prdName);
             var process = new Process() { EnableRaisingEvents = true };
@@ -80,7 +80,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             process.Exited += (sender, e) => process_Exited(sender, e, ref cntr);
             process.ErrorDataReceived += (sender, e) => process_ErrorDataReceived(sender, e, ref cntr);
 
-            var strtInfo = new ProcessStartInfo { FileName = gc };
+            var strtInfo = new ProcessStartInfo { FileName = gacPath };
             if (install)
             {
                 strtInfo.Arguments = "/i \"" + dll + "\"";
