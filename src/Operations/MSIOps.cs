@@ -24,15 +24,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             var args = "";
             var succ = true;
             if (prd.ZipContainers == null) return true;
-            foreach (var zadr in prd.ZipContainers)
+            foreach (var zip in prd.ZipContainers)
             {
                 args = "/i ";
-                args += "\"" + zadr.ZpNm + "\" ";
+                args += "\"" + zip.ZpNm + "\" ";
                 args += "ADDLOCAL=\"ALL\" ";
                 args += "/qn ";
                 args += "ARPSYSTEMCOMPONENT=\"1\" ";
-                args += "/lvex \"" + XmlOps.GetMSILogLocation(prd.PrdName, System.IO.Path.GetFileName(zadr.ZpNm)) + "\"";
-                Global.AddToLog(Common.GetResourceString("RunningMSILog"), zadr.ZpNm);
+                args += "/lvex \"" + XmlOps.GetMSILogLocation(prd.PrdName, System.IO.Path.GetFileName(zip.ZpNm)) + "\"";
+                Global.AddToLog(Common.GetResourceString("RunningMSILog"), zip.ZpNm);
                 Global.AddToLog(Common.GetResourceString("ArgsLog"), args);
                 using var msi = new Process {EnableRaisingEvents = true};
                 var pinfo = new ProcessStartInfo(cmd, args) {UseShellExecute = false};
@@ -43,11 +43,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     msi.Start();
                     msi.WaitForExit();
                     CheckExitCode(msi);
-                    Global.AddToXmlLog("Installed " + zadr.ZpNm, "true", Global.AddProductNodeToLog(prd.PrdName));
+                    Global.AddToXmlLog("Installed " + zip.ZpNm, "true", Global.AddProductNodeToLog(prd.PrdName));
                 }
                 catch (Exception ex)
                 {
-                    Global.AddToXmlLog("Installed " + zadr.ZpNm, "false", Global.AddProductNodeToLog(prd.PrdName));
+                    Global.AddToXmlLog("Installed " + zip.ZpNm, "false", Global.AddProductNodeToLog(prd.PrdName));
                     Global.AddToXmlLog("Exception", ex.Message, Global.AddProductNodeToLog(prd.PrdName));
                     succ = false;
                     break;
