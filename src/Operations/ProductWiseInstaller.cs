@@ -20,11 +20,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         internal void Install(ProductContainer prd)
         {
-            XElement prn = Global.AddProductNodeToLog(prd.PrdName);
+            XElement productlog = Global.AddProductNodeToLog(prd.PrdName);
             _prd = prd;
             if (!prd.Ismsi)
             {
-                Global.AddToXmlLog("Installing", DateTime.Now.ToString(), prn);
+                Global.AddToXmlLog("Installing", DateTime.Now.ToString(), productlog);
                 InstallerStateChanged(Common.GetResourceString("BackupDirDelete"));
                 if (!DirectoryOps.DeleteBackUpDirs(prd))
                 {
