@@ -85,7 +85,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             Success = result;
             Global.AddToXmlLog("Uninstalling", result.ToString(), Global.AddProductNodeToLog(_prd.PrdName));
             SendInstallInfoToServer(result);
-            OnInstallCompleted(EventArgs.Empty);
+            OnUninstallCompleted(EventArgs.Empty);
         }
 
         private void SendInstallInfoToServer(bool success)
@@ -110,7 +110,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             StateChanged?.Invoke(this, e);
         }
 
-        protected virtual void OnInstallCompleted(EventArgs e)
+        protected virtual void OnUninstallCompleted(EventArgs e)
         {
             UninstallCompleted?.Invoke(this, e);
         }
