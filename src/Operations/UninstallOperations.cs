@@ -184,7 +184,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         //---------------------------------------------------------
         //This section will trigger threads for a thread pool that host each product uninstallation.
         //Method to start a thread.
-        CustomThread StartTask(Action<object> functionName, object prms)
+        CustomThread StartTask(Action<object> task, object state)
         {
             try
             {
@@ -192,7 +192,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 {
                     Interlocked.Increment(ref NoOfThreadsOnWork);
                     //Invoking a delegate. This delegate will be passed here to trigger each thrad from thread pool.
-                    functionName(prms);
+                    task(state);
                     Interlocked.Decrement(ref NoOfThreadsOnWork);
                 }))
                 {
