@@ -65,8 +65,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 return false;
             //replace file and uri
             Global.CommonMSI.Source = Global.CommonMSI.Source.Replace("file://", "").Trim();
-            using var strreturn = Assembly.GetExecutingAssembly().GetManifestResourceStream(Global.CommonMSI.Source);
-            if (strreturn == null)
+            using var resource = Assembly.GetExecutingAssembly().GetManifestResourceStream(Global.CommonMSI.Source);
+            if (resource == null)
             {
                 Global.AddToXmlLog("Extracting " + Global.CommonMSI.Source, "false");
                 return false;
@@ -81,7 +81,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 var array = new byte[bufferSize];
                 do
                 {
-                    bytesRead = strreturn.Read(array, 0, array.Length);
+                    bytesRead = resource.Read(array, 0, array.Length);
                     if (bytesRead > 0)
                     {
                         fs.Write(array, 0, bytesRead);
