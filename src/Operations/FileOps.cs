@@ -71,17 +71,17 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         string destroot = "";
                         XmlOps.GetRoot(fl, ref destroot, vsVersions);
                         if (!Path.IsPathRooted(destroot) || !Directory.Exists(destroot)) continue;
-                        string shxtfileName = Path.Combine(destroot, fl.Attribute("xval").Value);
-                        if (!File.Exists(shxtfileName)) continue;
+                        string fileName = Path.Combine(destroot, fl.Attribute("xval").Value);
+                        if (!File.Exists(fileName)) continue;
 
                         string oldFileName = Path.Combine(destroot, fl.Attribute("xval").Value + ".old");
                         if (!revert)
                         {
                             try
                             {
-                                File.Copy(shxtfileName, oldFileName, true);
-                                File.Delete(shxtfileName);
-                                Global.AddToXmlLog("Deleting File " + shxtfileName, "true", Global.AddProductNodeToLog(prd.PrdName));
+                                File.Copy(fileName, oldFileName, true);
+                                File.Delete(fileName);
+                                Global.AddToXmlLog("Deleting File " + fileName, "true", Global.AddProductNodeToLog(prd.PrdName));
                                 File.Delete(oldFileName);
 
                                 Global.AddToXmlLog("Deleting File " + oldFileName, "true", Global.AddProductNodeToLog(prd.PrdName));
@@ -98,7 +98,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             if (!File.Exists(oldFileName)) continue;
                             try
                             {
-                                File.Copy(oldFileName, shxtfileName, true);
+                                File.Copy(oldFileName, fileName, true);
                                 File.Delete(oldFileName);
                             }
                             catch (Exception ex)
@@ -151,17 +151,17 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                     }
                                 }
                             }
-                            string shxtfileName = Path.Combine(destpath, fl.Attribute("xval").Value);
+                            string fileName = Path.Combine(destpath, fl.Attribute("xval").Value);
 
-                            if (File.Exists(shxtfileName))
+                            if (File.Exists(fileName))
                             {
                                 try
                                 {
                                     string oldFileName = Path.Combine(destpath, fl.Attribute("xval").Value + ".old");
 
-                                    File.Copy(shxtfileName, oldFileName, true);
-                                    File.Delete(shxtfileName);
-                                    Global.AddToXmlLog("File delete " + shxtfileName, "true", productlog);
+                                    File.Copy(fileName, oldFileName, true);
+                                    File.Delete(fileName);
+                                    Global.AddToXmlLog("File delete " + fileName, "true", productlog);
                                 }
                                 catch (Exception ex)
                                 {
@@ -169,7 +169,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                 }
                             }
                             var assemblyNamespace = typeof(App).Namespace;
-                            if (!Xtraction.ExtractResourceByName(new DirectoryInfo(shxtfileName).Parent.FullName, assemblyNamespace + "." + fl.Attribute("val").Value, "", false))
+                            if (!Xtraction.ExtractResourceByName(new DirectoryInfo(fileName).Parent.FullName, assemblyNamespace + "." + fl.Attribute("val").Value, "", false))
                             {
                                 return false;
                             }
