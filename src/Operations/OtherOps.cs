@@ -462,11 +462,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             {
                                 var editionSamplesCnsstr = new EditionSamples();
                                 editionSamplesCnsstr.Edition = direc;
-                                var jsSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("CS"))?.ToList();
-                                if (jsSamples != null && jsSamples.Count() > 0)
+                                var csSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("CS"))?.ToList();
+                                if (csSamples != null && csSamples.Count() > 0)
                                 {
                                     var samples = new List<Sample>();
-                                    foreach (var readme in jsSamples)
+                                    foreach (var readme in csSamples)
                                     {
                                         string sampleName, descriptionText, detailedDescription;
                                         var pathsegments = readme.Split(Path.DirectorySeparatorChar);
