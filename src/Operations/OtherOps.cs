@@ -441,27 +441,27 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 var sampleSolutions = Path.Combine(sampleLocation, "Samples.json");
                 if (File.Exists(sampleSolutions)) File.Delete(sampleSolutions);
 
-                var crrntsmples = Directory.GetDirectories(sampleLocation, "*.*", SearchOption.TopDirectoryOnly)?.ToList();
-                if (crrntsmples == null || crrntsmples.Count() == 0) return;
+                var sampleFolders = Directory.GetDirectories(sampleLocation, "*.*", SearchOption.TopDirectoryOnly)?.ToList();
+                if (sampleFolders == null || sampleFolders.Count() == 0) return;
 
-                WaitHandle[] waitHandles = new WaitHandle[crrntsmples.Count()];
+                WaitHandle[] waitHandles = new WaitHandle[sampleFolders.Count()];
                 int i = 0;
                 var c1Samples = new List<EditionSamples>();
                 var samplesLock = new object();
 
-                foreach (var folder in crrntsmples)
+                foreach (var folder in sampleFolders)
                 {
                     var direc = new DirectoryInfo(folder).Name;
 
-                    var eventHandler = new EventWaitHandle(false, EventResetMode.ManualReset);
+                    var doneEvent = new EventWaitHandle(false, EventResetMode.ManualReset);
                     if (!direc.ToLower().StartsWith("wijmo"))
                     {
                         Thread thread = new Thread(() =>
                         {
                             try
                             {
-                                var editionSamplesCnsstr = new EditionSamples();
-                                editionSamplesCnsstr.Edition = direc;
+                                var editionSamples = new EditionSamples();
+                                editionSamples.Edition = direc;
                                 var csSamples = Directory.GetFiles(folder, "readme.txt", SearchOption.AllDirectories).Where(f => f.Split(Path.DirectorySeparatorChar).Contains("CS"))?.ToList();
                                 if (csSamples != null && csSamples.Count() > 0)
                                 {
@@ -532,10 +532,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                     }
                                     if (samples.Count() > 0)
                                     {
-                                        editionSamplesCnsstr.Samples = samples;
+                                        editionSamples.Samples = samples;
                                         lock (samplesLock)
                                         {
-                                            c1Samples.Add(editionSamplesCnsstr);
+                                            c1Samples.Add(editionSamples);
                                         }
                                     }
                                 }
@@ -544,9 +544,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             {
 
                             }
-                            eventHandler.Set();
+                            doneEvent.Set();
                         });
-                        waitHandles[i] = eventHandler;
+                        waitHandles[i] = doneEvent;
                         thread.Start();
                         ++i;
                     }
@@ -559,8 +559,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                 var folders = System.IO.Directory.GetDirectories(folder, "*.*", SearchOption.TopDirectoryOnly)?.ToList();
                                 if (folders != null)
                                 {
-                                    var editionSamplesCnsstr = new EditionSamples();
-                                    editionSamplesCnsstr.Edition = "Wijmo";
+                                    var editionSamples = new EditionSamples();
+                                    editionSamples.Edition = "Wijmo";
                                     List<Sample> samples = new List<Sample>();
                                     foreach (var itemfol in folders)
                                     {
@@ -694,10 +694,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                     }
                                     if (samples.Count() > 0)
                                     {
-                                        editionSamplesCnsstr.Samples = samples;
+                                        editionSamples.Samples = samples;
                                         lock (samplesLock)
                                         {
-                                            c1Samples.Add(editionSamplesCnsstr);
+                                            c1Samples.Add(editionSamples);
                                         }
                                     }
                                 }
@@ -706,9 +706,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             {
 
                             }
-                            eventHandler.Set();
+                            doneEvent.Set();
                         });
-                        waitHandles[i] = eventHandler;
+                        waitHandles[i] = doneEvent;
                         thread.Start();
                         ++i;
                         continue;
