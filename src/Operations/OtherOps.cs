@@ -201,7 +201,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
             var OS = Environment.OSVersion;
 
-            var osstring = OS.Platform.ToString() + "," + OS.VersionString.ToString();
+            var osstring = OS.Platform.ToString() + "," + OS.VersionString;
 
             var vsstring = "";
 
