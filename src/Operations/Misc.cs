@@ -25,10 +25,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>True or False</returns>
         internal static string CheckAnyFrameworkInstalled()
         {
-            var as4 = "";
+            var result = "";
             if (!string.IsNullOrEmpty(CheckIfNET35Installed()) || !string.IsNullOrEmpty(CheckIfNET40Installed()) || !string.IsNullOrEmpty(CheckIfNET45OrLaterInstalled()))
-                as4 = "true";
-            return as4;
+                result = "true";
+            return result;
         }
 
         /// <summary>
@@ -37,13 +37,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>True or False</returns>
         internal static string CheckAnyVSInstalled()
         {
-            var as4 = "";
+            var result = "";
             var VS = new VSVersions();
             if (!string.IsNullOrEmpty(VS.ISVS2K10) || !string.IsNullOrEmpty(VS.ISVS2K12) ||
                 !string.IsNullOrEmpty(VS.ISVS2K13) || !string.IsNullOrEmpty(VS.ISVS2K15) || !string.IsNullOrEmpty(VS.ISVS2012Express) || !string.IsNullOrEmpty(VS.ISVS2013Express) ||
                               !string.IsNullOrEmpty(VS.ISVS2K17))
-                as4 = "true";
-            return as4;
+                result = "true";
+            return result;
         }
         /// <summary>
         /// Internal method which returns true if visual studio 2015 or above is installed, and false if not installed
@@ -63,10 +63,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>True or False</returns>
         internal static string CheckIfWin10SDKExists()
         {
-            var as4 = "";
+            var result = "";
             if (Directory.Exists(Path.Combine(GetPgmFiles(), @"Microsoft SDKs\Windows Kits\10\ExtensionSDKs")))
-                as4 = "true";
-            return as4;
+                result = "true";
+            return result;
         }
 
         /// <summary>
@@ -75,17 +75,17 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>True or False</returns>
         public static string CheckIfWindows10()
         {
-            var as4 = "";
+            var result = "";
             using (var key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             {
                 using (var registryKey = key.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
                 {
                     if (
                     registryKey.GetValue("ProductName").ToString().Trim().StartsWith("Windows 10") || registryKey.GetValue("ProductName").ToString().Trim().StartsWith("Windows Server 2012") || registryKey.GetValue("ProductName").ToString().Trim().StartsWith("Windows Server 2016"))
-                        as4 = "true";
+                        result = "true";
                 }
             }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -94,11 +94,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>Win 10 SDK Path</returns>
         internal static string GetWin10SDKPath()
         {
-            var as4 = "";
+            var result = "";
             var path = Path.Combine(GetPgmFiles(), @"Microsoft SDKs\Windows Kits\10\ExtensionSDKs");
             if (Directory.Exists(path))
-                as4 = path;
-            return as4;
+                result = path;
+            return result;
         }
 
         /// <summary>
@@ -108,16 +108,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static bool IsNet4x()
         {
             const string net4Key = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full";
-            var nETKEY = Registry.LocalMachine.OpenSubKey(net4Key, false);
+            var ndpKey = Registry.LocalMachine.OpenSubKey(net4Key, false);
             var is4 = false;
-            if (nETKEY != null)
+            if (ndpKey != null)
             {
-                var version = nETKEY.GetValue("Version", "") as string;
-                var installPath = nETKEY.GetValue("InstallPath", "") as string;
+                var version = ndpKey.GetValue("Version", "") as string;
+                var installPath = ndpKey.GetValue("InstallPath", "") as string;
                 if (version != null)
                     if (version.StartsWith("4.") && installPath != null)
                         is4 = true;
-                nETKEY.Close();
+                ndpKey.Close();
             }
             Global.AddToXmlLog("Is the machine 4.0", is4.ToString());
             return is4;
@@ -130,15 +130,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>True or False</returns>
         public static bool CheckIf64()
         {
-            var as4 = false;
+            var result = false;
             using (var key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", false))
             {
                 if (key.GetValue("Identifier").ToString().Contains("x86"))
-                    as4 = false;
+                    result = false;
                 else
-                    as4 = true;
+                    result = true;
             }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -174,16 +174,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>True or False</returns>
         public static string CheckIfWindow81()
         {
-            var as4 = "";
+            var result = "";
             using (var key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             {
                 using (var registryKey = key.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
                 {
                     if (registryKey.GetValue("CurrentVersion").ToString() == "6.3" && registryKey.GetValue("CurrentMajorVersionNumber") == null)
-                        as4 = "6.3";
+                        result = "6.3";
                 }
             }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -192,15 +192,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The OS version</returns>
         public static string GetWindowsVersion()
         {
-            var as4 = "";
+            var result = "";
             using (var key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             {
                 using (var registryKey = key.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
                 {
-                    as4 = registryKey.GetValue("CurrentVersion").ToString();
+                    result = registryKey.GetValue("CurrentVersion").ToString();
                 }
             }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -229,11 +229,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The Extensions SDk path</returns>
         public static string GetWin81XtensionsPath()
         {
-            var as4 = "";
+            var result = "";
             var path = Path.Combine(GetPgmFiles(), @"Microsoft SDKs\Windows\v8.1\ExtensionSDKs");
             if (Directory.Exists(path))
-                as4 = path;
-            return as4;
+                result = path;
+            return result;
         }
 
         /// <summary>
@@ -242,11 +242,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The Extensions SDk path</returns>
         public static string GetPhn81XtensionsPath()
         {
-            var as4 = "";
+            var result = "";
             var path = Path.Combine(GetPgmFiles(), @"Microsoft SDKs\WindowsPhoneApp\v8.1\ExtensionSDKs");
             if (Directory.Exists(path))
-                as4 = path;
-            return as4;
+                result = path;
+            return result;
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The folder path</returns>
         public static string GetHelpViewer20Path()
         {
-            var as4 = "";
+            var result = "";
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v2.0"
                                  : @"SOFTWARE\Microsoft\Help\v2.0";
@@ -290,13 +290,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             if (key != null)
                 try
                 {
-                    as4 = key.GetValue("AppRoot").ToString();
+                    result = key.GetValue("AppRoot").ToString();
                 }
                 catch (Exception)
                 {
-                    as4 = "";
+                    result = "";
                 }
-            return as4;
+            return result;
         }
 
 
@@ -306,7 +306,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The folder path</returns>
         public static string GetHelpViewer10Path()
         {
-            var as4 = "";
+            var result = "";
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v1.0"
                                  : @"SOFTWARE\Microsoft\Help\v1.0";
@@ -314,13 +314,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             if (key != null)
                 try
                 {
-                    as4 = key.GetValue("AppRoot").ToString();
+                    result = key.GetValue("AppRoot").ToString();
                 }
                 catch (Exception)
                 {
-                    as4 = "";
+                    result = "";
                 }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The folder path</returns>
         public static string GetHelpViewer10LocalStorePath()
         {
-            var as4 = "";
+            var result = "";
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v1.0"
                                  : @"SOFTWARE\Microsoft\Help\v1.0";
@@ -337,13 +337,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             if (key != null)
                 try
                 {
-                    as4 = key.GetValue("LocalStore").ToString();
+                    result = key.GetValue("LocalStore").ToString();
                 }
                 catch (Exception)
                 {
-                    as4 = "";
+                    result = "";
                 }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>The folder path</returns>
         public static string GetHelpViewer20LocalStorePath()
         {
-            var as4 = "";
+            var result = "";
             var regAddress = CheckIf64()
                                  ? @"SOFTWARE\Wow6432Node\Microsoft\Help\v2.0"
                                  : @"SOFTWARE\Microsoft\Help\v2.0";
@@ -360,13 +360,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             if (key != null)
                 try
                 {
-                    as4 = key.GetValue("LocalStore").ToString();
+                    result = key.GetValue("LocalStore").ToString();
                 }
                 catch (Exception)
                 {
-                    as4 = "";
+                    result = "";
                 }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>Installed or empty</returns>
         public static string CheckIfNET35Installed()
         {
-            var as4 = "";
+            var result = "";
             using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             using (var versions = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
@@ -437,11 +437,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         using (var version = versions.OpenSubKey(versionName))
                             if (version.GetValue("Install", "").ToString() == "1")
                             {
-                                as4 = "Installed";
+                                result = "Installed";
                                 break;
                             }
             }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>Installed or empty</returns>
         public static string CheckIfNET40Installed()
         {
-            var as4 = "";
+            var result = "";
             using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             using (var versions = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
@@ -460,11 +460,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         using (var version = versions.OpenSubKey(versionName + @"\Full") ?? versions.OpenSubKey(versionName + @"\Client"))
                             if (version?.GetValue("Install", "").ToString() == "1")
                             {
-                                as4 = "Installed";
+                                result = "Installed";
                                 break;
                             }
             }
-            return as4;
+            return result;
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <returns>Installed or empty</returns>
         public static string CheckIfNET45OrLaterInstalled()
         {
-            var as4 = "";
+            var result = "";
             using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             using (var versions = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
@@ -490,12 +490,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             using var full = value.OpenSubKey(valueName);
                             if (full == null || string.IsNullOrEmpty(full.GetValue("Release", "").ToString()))
                                 continue;
-                            as4 = "Installed";
+                            result = "Installed";
                             break;
                         }
                     }
             }
-            return as4;
+            return result;
         }
     }
 }
