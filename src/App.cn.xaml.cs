@@ -1,8 +1,8 @@
 /*
  * Starts the installer by hooking a last-chance error handler and allowing only one running copy
  * through a named mutex. It then creates the XML log root and either parses the command line into
- * Global and calls Common.startInstallation, or relaunches itself elevated and shuts down.
- * Argument parsing only writes Global fields, so it must run before startInstallation reads them.
+ * Global and calls Common.StartInstallation, or relaunches itself elevated and shuts down.
+ * Argument parsing only writes Global fields, so it must run before StartInstallation reads them.
  */
 using System;
 using System.Linq;
@@ -54,7 +54,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller
                 Global.AddToXmlLog("Assembly Running as admin", "true");
 
                 ReadArgs(e.Args);
-                Common.startInstallation(true);
+                Common.StartInstallation(true);
             }
             else
             {

@@ -101,7 +101,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// With false (from InternetErrorInfoPage, after new proxy settings): loads again and navigates
         /// the given service to the page HomeWindow would open, or says that the catalog still can't be loaded.
         /// </summary>
-        internal static void startInstallation(bool firstStart, NavigationService navigationService = null)
+        internal static void StartInstallation(bool firstStart, NavigationService navigationService = null)
         {
             if (firstStart && Global.InstlUiMode != InstallUiMode.Silent)
                 Global.GlobalSplash.Show(true);
@@ -198,7 +198,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// Global\_MSIExecute mutex while it runs one). Only Synchronize is asked for: opening it
         /// with the default rights can be refused and would throw.
         /// </summary>
-        internal static bool IsmsiNotRuning()
+        internal static bool IsMsiNotRunning()
         {
             Mutex msiMutex;
             if (!Mutex.TryOpenExisting(@"Global\_MSIExecute", MutexRights.Synchronize, out msiMutex))

@@ -54,7 +54,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             {
                 Global.DomainUserPassword = prxypasswrd.RegPasswrdBox.Password;
             }
-            Common.startInstallation(false, NavigationService);
+            Common.StartInstallation(false, NavigationService);
         }
 
         private void contactusblock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -55,7 +55,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             }
             if (Common.IsvsClosed())
             {
-                if (Common.IsmsiNotRuning())
+                if (Common.IsMsiNotRunning())
                 {
                     ProductSelectionPage oPage = new ProductSelectionPage();
                     NavigationService.Navigate(oPage);
@@ -86,7 +86,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             {
                 if (Common.IsvsClosed())
                 {
-                    if (Common.IsmsiNotRuning())
+                    if (Common.IsMsiNotRunning())
                     {
                         ProgressPage oPage = new ProgressPage();
                         NavigationService.Navigate(oPage);
@@ -119,7 +119,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             }
             if (Common.IsvsClosed())
             {
-                if (Common.IsmsiNotRuning())
+                if (Common.IsMsiNotRunning())
                 {
                     ProgressPage oPage = new ProgressPage();
                     NavigationService.Navigate(oPage);

@@ -423,7 +423,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
 
             if (Common.IsvsClosed())
             {
-                if (Common.IsmsiNotRuning())
+                if (Common.IsMsiNotRunning())
                 {
                     if (ProductTileContainer.Tiles.Any(product => product.Selected == true))
                     {

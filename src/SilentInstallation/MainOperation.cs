@@ -61,7 +61,7 @@ namespace  GrapeCity.Installers.EvteVexWebInstaller.SilentInstallation
                         if (Common.IsvsClosed())
                         {
 
-                            if (Common.IsmsiNotRuning())
+                            if (Common.IsMsiNotRunning())
                             {
 
                                 long sizecheck = 0;
@@ -256,7 +256,7 @@ namespace  GrapeCity.Installers.EvteVexWebInstaller.SilentInstallation
                     {
                         if (Common.IsvsClosed())
                         {
-                            if (Common.IsmsiNotRuning())
+                            if (Common.IsMsiNotRunning())
                             {
                                 if (Xtraction.ExtractResourceByName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "GrapeCity.Installers.EvteVexWebInstaller.dll.Interop.SHDocVw.dll", "Interop.SHDocVw.dll", false))
                                 {
