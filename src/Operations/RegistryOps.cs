@@ -137,7 +137,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             else return "0";
         }
 
-        private static void DeleteHKCLReg(XElement regkey)
+        private static void DeleteHKCRReg(XElement regkey)
         {
             string path2reg = Path.Combine(regkey.Attribute("bsvalue").Value, regkey.Attribute("name").Value);
             if (Registry.ClassesRoot.OpenSubKey(path2reg) != null)
@@ -401,10 +401,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         UninstKey.GetSubKeyNames();
                         foreach (string keyName in UninstKey.GetSubKeyNames())
                         {
-                            using RegistryKey unIstkey = UninstKey.OpenSubKey(keyName);
+                            using RegistryKey uninstallEntry = UninstKey.OpenSubKey(keyName);
                             try
                             {
-                                if (unIstkey.GetValue("DisplayName")?.ToString() == prd.UninstallString)
+                                if (uninstallEntry.GetValue("DisplayName")?.ToString() == prd.UninstallString)
                                 {
                                     UninstKey.DeleteSubKeyTree(keyName);
                                 }
@@ -419,19 +419,19 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     }
 
                     //Delete Module Instances
-                    RegistryKey ModuleKey = Registry.ClassesRoot.OpenSubKey(@"Installer\Products", true);
-                    if (ModuleKey != null)
+                    RegistryKey productsKey = Registry.ClassesRoot.OpenSubKey(@"Installer\Products", true);
+                    if (productsKey != null)
                     {
-                        foreach (string keyName in ModuleKey.GetSubKeyNames())
+                        foreach (string keyName in productsKey.GetSubKeyNames())
                         {
-                            using RegistryKey moduleKey = ModuleKey.OpenSubKey(keyName);
+                            using RegistryKey moduleKey = productsKey.OpenSubKey(keyName);
                             try
                             {
                                 string modulekeyproductname = moduleKey.GetValue("ProductName")?.ToString();
-                                string unInstallKev = XmlOps.GetProductNode(prd.PrdName).Attribute("ControlPanelEntry").Value;
-                                if (modulekeyproductname == unInstallKev)
+                                string controlPanelEntry = XmlOps.GetProductNode(prd.PrdName).Attribute("ControlPanelEntry").Value;
+                                if (modulekeyproductname == controlPanelEntry)
                                 {
-                                    ModuleKey.DeleteSubKeyTree(keyName);
+                                    productsKey.DeleteSubKeyTree(keyName);
                                 }
                             }
                             catch (Exception ex)
@@ -479,7 +479,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                             }
                             break;
                         case "HKCR":
-                            DeleteHKCLReg(regkey);
+                            DeleteHKCRReg(regkey);
                             break;
                         case "HKCU":
                             targetKey = Registry.CurrentUser.OpenSubKey(bsKey, true);
@@ -547,7 +547,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             }
         }
 
-        private static void CreateHKCLReg(XElement regkey)
+        private static void CreateHKCRReg(XElement regkey)
         {
             string path2reg = Path.Combine(regkey.Attribute("bsvalue").Value, regkey.Attribute("name").Value);
             RegistryKey r = Registry.ClassesRoot.OpenSubKey(path2reg);
@@ -599,7 +599,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                 targetKey = Registry.LocalMachine.OpenSubKey(bsKey, true);
                                 break;
                             case "HKCR":
-                                CreateHKCLReg(regkey);
+                                CreateHKCRReg(regkey);
                                 break;
                             case "HKCU":
                                 targetKey = Registry.CurrentUser.OpenSubKey(bsKey, true);
@@ -951,12 +951,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 RegistryKey rKey = Registry.CurrentUser.OpenSubKey(key, true);
                 if (rKey == null) return;
                 string[] keyValue = (rKey.GetValue("ReferenceGroups") as string).Split(new[] { ';' }, StringSplitOptions.None);
-                List<string> valys = new List<string>();
+                List<string> groups = new List<string>();
                 foreach (string val in keyValue)
                 {
                     if (!val.Trim().StartsWith("Implicit (Web)|"))
                     {
-                        valys.Add(val);
+                        groups.Add(val);
                     }
                     else
                     {
@@ -970,14 +970,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         if (install)
                             value = value + "|" + jsFile;
 
-                        valys.Add(value);
+                        groups.Add(value);
                     }
                 }
                 string value2set = string.Empty;
                 int index = 0;
-                foreach (var data in valys)
+                foreach (var data in groups)
                 {
-                    var vl = index < (valys.Count - 1) ? data + ";" : data;
+                    var vl = index < (groups.Count - 1) ? data + ";" : data;
                     value2set += vl;
                     index++;
                 }
