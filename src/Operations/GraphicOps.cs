@@ -8,7 +8,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         private const int MonitorDefaultToPrimary = 1;
         private const int MonitorDefaultToNearest = 2;
 
-        private static bool CheckifPrimary()
+        private static bool CheckIfPrimary()
         {
             var browserHwnd = NativeMethods.MonitorFromWindow(
                 new System.Windows.Interop.WindowInteropHelper(((App)System.Windows.Application.Current).MainWindow).Handle, MonitorDefaultToNearest);
@@ -54,9 +54,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             int oldWidth = (int)((App)System.Windows.Application.Current).MainWindow.Width;
             var widthAnimation = new Storyboard();
             widthAnimation.Duration = new System.Windows.Duration(new System.TimeSpan(0, 0, 0, 0, speedFactor));
-            var da = new DoubleAnimation(oldWidth, newWidth, new System.Windows.Duration(new System.TimeSpan(0, 0, 0, 0, speedFactor)));
-            var db = new DoubleAnimation(oldHeight, newHeight, new System.Windows.Duration(new System.TimeSpan(0, 0, 0, 0, speedFactor)));
-            ChangeWidth(da, db, speedFactor);
+            var width = new DoubleAnimation(oldWidth, newWidth, new System.Windows.Duration(new System.TimeSpan(0, 0, 0, 0, speedFactor)));
+            var height = new DoubleAnimation(oldHeight, newHeight, new System.Windows.Duration(new System.TimeSpan(0, 0, 0, 0, speedFactor)));
+            ChangeWidth(width, height, speedFactor);
         }
 
         private static void ChangeWidth(DoubleAnimation width, DoubleAnimation height, int speedFactor)
@@ -77,7 +77,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             Storyboard.SetTarget(height, ((App)System.Windows.Application.Current).MainWindow);
             Storyboard.SetTargetProperty(height, new System.Windows.PropertyPath(System.Windows.FrameworkElement.HeightProperty));
             sb.Children.Add(height);
-            sb.Completed += new System.EventHandler((sender, e) => Sb_Completed(sender, e));
+            sb.Completed += new System.EventHandler((sender, e) => HeightStoryBoard_Completed(sender, e));
             sb.Begin();
         }
 
@@ -86,12 +86,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             ChangeHeight(height, speedFactor);
         }
 
-        private static void Sb_Completed(object sender, System.EventArgs e)
+        private static void HeightStoryBoard_Completed(object sender, System.EventArgs e)
         {
             int screen = 0;
             try
             {
-                if (CheckifPrimary())
+                if (CheckIfPrimary())
                 {
                     screen = 0;
                 }
@@ -103,11 +103,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             catch
             {
             }
-            var wst = screen == 0 ? Screen.PrimaryScreen : Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(((App)System.Windows.Application.Current).MainWindow).Handle);
+            var targetScreen = screen == 0 ? Screen.PrimaryScreen : Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(((App)System.Windows.Application.Current).MainWindow).Handle);
             var width = ((App)System.Windows.Application.Current).MainWindow.Width;
             var height = ((App)System.Windows.Application.Current).MainWindow.Height;
-            ((App)System.Windows.Application.Current).MainWindow.Left = (wst.WorkingArea.Width - width) / 2 + wst.WorkingArea.Left;
-            ((App)System.Windows.Application.Current).MainWindow.Top = (wst.WorkingArea.Height - height) / 2 + wst.WorkingArea.Top;
+            ((App)System.Windows.Application.Current).MainWindow.Left = (targetScreen.WorkingArea.Width - width) / 2 + targetScreen.WorkingArea.Left;
+            ((App)System.Windows.Application.Current).MainWindow.Top = (targetScreen.WorkingArea.Height - height) / 2 + targetScreen.WorkingArea.Top;
         }
     }
 }
