@@ -67,37 +67,37 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static string HighestVsAvailable()
         {
             var vSVersions = new VSVersions();
-            var isVS2K = vSVersions.ISVS2K10;
-            var isVS2K2 = vSVersions.ISVS2K12;
-            var isVS2K3 = vSVersions.ISVS2K13;
-            if (string.IsNullOrEmpty(isVS2K) && string.IsNullOrEmpty(isVS2K2) && string.IsNullOrEmpty(isVS2K3))
+            var vs2010 = vSVersions.ISVS2K10;
+            var vs2012 = vSVersions.ISVS2K12;
+            var vs2013 = vSVersions.ISVS2K13;
+            if (string.IsNullOrEmpty(vs2010) && string.IsNullOrEmpty(vs2012) && string.IsNullOrEmpty(vs2013))
             {
                 return "";
             }
-            if (!string.IsNullOrEmpty(isVS2K) && string.IsNullOrEmpty(isVS2K2) && string.IsNullOrEmpty(isVS2K3))
+            if (!string.IsNullOrEmpty(vs2010) && string.IsNullOrEmpty(vs2012) && string.IsNullOrEmpty(vs2013))
             {
                 return "10";
             }
-            if (!string.IsNullOrEmpty(isVS2K) && !string.IsNullOrEmpty(isVS2K2) && string.IsNullOrEmpty(isVS2K3))
+            if (!string.IsNullOrEmpty(vs2010) && !string.IsNullOrEmpty(vs2012) && string.IsNullOrEmpty(vs2013))
             {
                 return "11";
             }
-            if (string.IsNullOrEmpty(isVS2K) && !string.IsNullOrEmpty(isVS2K2) && string.IsNullOrEmpty(isVS2K3))
+            if (string.IsNullOrEmpty(vs2010) && !string.IsNullOrEmpty(vs2012) && string.IsNullOrEmpty(vs2013))
             {
                 return "11";
             }
-            if (!string.IsNullOrEmpty(isVS2K) && string.IsNullOrEmpty(isVS2K2) && !string.IsNullOrEmpty(isVS2K3))
+            if (!string.IsNullOrEmpty(vs2010) && string.IsNullOrEmpty(vs2012) && !string.IsNullOrEmpty(vs2013))
             {
                 return "12";
             }
-            if (!string.IsNullOrEmpty(isVS2K) && !string.IsNullOrEmpty(isVS2K2) && !string.IsNullOrEmpty(isVS2K3))
+            if (!string.IsNullOrEmpty(vs2010) && !string.IsNullOrEmpty(vs2012) && !string.IsNullOrEmpty(vs2013))
             {
                 return "12";
             }
-            return string.IsNullOrEmpty(isVS2K) && !string.IsNullOrEmpty(isVS2K2) && !string.IsNullOrEmpty(isVS2K3) ? "12" : "";
+            return string.IsNullOrEmpty(vs2010) && !string.IsNullOrEmpty(vs2012) && !string.IsNullOrEmpty(vs2013) ? "12" : "";
         }
 
-        internal static string GetAStrings(string type)
+        internal static string GetExpressExecutables(string type)
         {
             var result = "";
             if (type == "desktop")
