@@ -18,8 +18,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             try
             {
                 var addr = new System.Net.Mail.MailAddress(email);
-                var _validtext = email.Split('@');
-                if (!_validtext[1].Contains(".") || _validtext[1].EndsWith(".")) throw new Exception();
+                var parts = email.Split('@');
+                if (!parts[1].Contains(".") || parts[1].EndsWith(".")) throw new Exception();
             }
             catch
             {
@@ -35,11 +35,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static bool CheckIfRamAvailable()
         {
 
-            var ci = new ComputerInfo();
+            var computerInfo = new ComputerInfo();
 
-            var _actualmemory = (Convert.ToDouble(ci.TotalPhysicalMemory) / 1048576.000000);
+            var totalMemoryMb = (Convert.ToDouble(computerInfo.TotalPhysicalMemory) / 1048576.000000);
 
-            if (_actualmemory >= 1842d)
+            if (totalMemoryMb >= 1842d)
             {
                 Global.AddToXmlLog("RAM available", "true");
                 return true;
@@ -89,8 +89,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             totalInstall *= 10000;
             if (totalInstall > 1000000000)
             {
-                var in4 = (double)totalInstall / 1000000000;
-                return in4.ToString("0.00") + @" GB";
+                var gigabytes = (double)totalInstall / 1000000000;
+                return gigabytes.ToString("0.00") + @" GB";
             }
             return ((double)totalInstall / 1000000).ToString("0.00") + @" MB";
         }
