@@ -50,10 +50,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.AssemblyReflection
                 string strTypeName = "";
                 try
                 {
-                    string str1, str2;
-                    int i = -1;
+                    string docString, helpFile;
+                    int helpContext = -1;
                     // get ITypeInfo.GetDocumentation Method.
-                    ti.GetDocumentation(-1, out strTypeName, out str1, out i, out str2);
+                    ti.GetDocumentation(-1, out strTypeName, out docString, out helpContext, out helpFile);
                 }
                 catch (Exception)
                 {

@@ -67,16 +67,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.AssemblyReflection
                         queue.Enqueue(subInterface);
                     }
 
-                    var typeProperties = subType.GetMethods(
+                    var typeMethods = subType.GetMethods(
                         BindingFlags.FlattenHierarchy
                         | BindingFlags.Public
                         | BindingFlags.NonPublic
                         | BindingFlags.Instance);
 
-                    var newPropertyInfos = typeProperties
+                    var newMethodInfos = typeMethods
                         .Where(x => !methodInfos.Contains(x));
 
-                    methodInfos.InsertRange(0, newPropertyInfos);
+                    methodInfos.InsertRange(0, newMethodInfos);
                 }
                 return methodInfos.ToArray();
             }
