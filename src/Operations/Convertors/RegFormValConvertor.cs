@@ -13,27 +13,27 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
                 string param = values[0] != null ? values[0].ToString() : null;
                 string fname = values[1] != null ? values[1].ToString() : null;
                 string lname = values[2] != null ? values[2].ToString() : null;
-                string phnenumber = values[3] != null ? values[3].ToString() : null;
+                string phoneNumber = values[3] != null ? values[3].ToString() : null;
                 string company = values[4] != null ? values[4].ToString() : null;
 
                 switch (param)
                 {
                     case "First Name*":
-                        if (((string.IsNullOrEmpty(lname) && string.IsNullOrEmpty(phnenumber) && string.IsNullOrEmpty(company)) || !string.IsNullOrEmpty(fname))) { }
+                        if (((string.IsNullOrEmpty(lname) && string.IsNullOrEmpty(phoneNumber) && string.IsNullOrEmpty(company)) || !string.IsNullOrEmpty(fname))) { }
                         else
                             throw new Exception();
                         break;
 
                     case "Last Name*":
-                        if (((string.IsNullOrEmpty(fname) && string.IsNullOrEmpty(phnenumber) && string.IsNullOrEmpty(company)) || !string.IsNullOrEmpty(lname))) { }
+                        if (((string.IsNullOrEmpty(fname) && string.IsNullOrEmpty(phoneNumber) && string.IsNullOrEmpty(company)) || !string.IsNullOrEmpty(lname))) { }
                         else
                             throw new Exception();
                         break;
                     case "Phone Number*":
-                        if (!string.IsNullOrEmpty(phnenumber))
+                        if (!string.IsNullOrEmpty(phoneNumber))
                         {
-                            if (phnenumber.Length >= 10)
-                                long.Parse(phnenumber);
+                            if (phoneNumber.Length >= 10)
+                                long.Parse(phoneNumber);
                             else
                                 throw new Exception();
                         }
@@ -44,7 +44,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
                         }
                         break;
                     case "Company*":
-                        if (!string.IsNullOrEmpty(fname) || !string.IsNullOrEmpty(lname) || !string.IsNullOrEmpty(phnenumber))
+                        if (!string.IsNullOrEmpty(fname) || !string.IsNullOrEmpty(lname) || !string.IsNullOrEmpty(phoneNumber))
                         {
                             if (string.IsNullOrEmpty(company))
                                 throw new Exception();

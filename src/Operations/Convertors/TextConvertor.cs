@@ -18,8 +18,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
             // skips the proxy checks.
             var useproxy = values[2] is bool b && b;
             var uri = values[3]?.ToString();
-            var dmain = values[4]?.ToString();
-            var dmpss = values[5]?.ToString();
+            var domainUser = values[4]?.ToString();
+            var domainPassword = values[5]?.ToString();
 
             if (address == null || pass == null)
             { return false; }
@@ -32,10 +32,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations.Convertors
 
             if (useproxy)
             {
-                if (uri == null || dmain == null || dmpss == null)
+                if (uri == null || domainUser == null || domainPassword == null)
                 { return false; }
 
-                if (string.IsNullOrEmpty(uri) || string.IsNullOrEmpty(dmain) || string.IsNullOrEmpty(dmpss))
+                if (string.IsNullOrEmpty(uri) || string.IsNullOrEmpty(domainUser) || string.IsNullOrEmpty(domainPassword))
                 { return false; }
 
                 if (!Uri.IsWellFormedUriString(uri, UriKind.Absolute))
