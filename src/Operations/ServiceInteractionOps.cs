@@ -56,16 +56,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             }
             catch
             {
-                string sUri = "";
+                string proxyHost = "";
                 int port = 0;
                 // No proxy from RegistryOps.CheckIfProxy, or no stored credential for that host
                 // and port, ends the check as offline.
-                if (!RegistryOps.CheckIfProxy(out sUri, out port))
+                if (!RegistryOps.CheckIfProxy(out proxyHost, out port))
                     return false;
                 string user, password;
-                if (!CredentialOps.GetCredential(sUri, port, out user, out password))
+                if (!CredentialOps.GetCredential(proxyHost, port, out user, out password))
                     return false;
-                WebProxy WebProxyObject = new WebProxy($"{sUri}:{port}", true) { Credentials = new NetworkCredential(user, password) };
+                WebProxy WebProxyObject = new WebProxy($"{proxyHost}:{port}", true) { Credentials = new NetworkCredential(user, password) };
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(InternetCheckLink);
                 request.Proxy = WebProxyObject;
                 request.Timeout = -1;
@@ -79,7 +79,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         // These Global values are set only after the proxied request returns 200.
                         // Every later request in both classes reuses them whenever ProxyUri is
                         // non-empty.
-                        Global.ProxyUri = $"{sUri}:{port}";
+                        Global.ProxyUri = $"{proxyHost}:{port}";
                         Global.DomainUser = user;
                         Global.DomainUserPassword = password;
                         return true;
@@ -188,7 +188,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         /// <summary>
         /// The assembly version is stamped on mcInfo even when offline. The JSON post to
         /// api/UpdateUserMachine happens only after a successful online check and token request. On
-        /// success, GetClientToken returns the token through the out parameter named error, so the
+        /// success, GetClientToken returns the token through tokenOrError, so the
         /// non-empty test gates the upload on having a token. Upload failures are ignored.
         /// </summary>
         internal static void UpdateMachineInfo(MachineInfo mcInfo)
@@ -197,9 +197,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
             if (!CheckIfOnInternet()) return;
 
-            string error = string.Empty;
-            if (!GetClientToken(out error)) return;
-            if (!string.IsNullOrEmpty(error))
+            string tokenOrError = string.Empty;
+            if (!GetClientToken(out tokenOrError)) return;
+            if (!string.IsNullOrEmpty(tokenOrError))
             {
                 string UrlString = $"{service1Url}/api/UpdateUserMachine";
                 string serdata = JsonConvertOps.SerializeMachineInfo(mcInfo);
@@ -212,7 +212,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     };
                     wc.Proxy = WebProxyObject;
                 }
-                wc.Headers.Add("authorization", "bearer " + error);
+                wc.Headers.Add("authorization", "bearer " + tokenOrError);
                 wc.Headers.Add("content-type", "application/json");
                 try
                 {
@@ -233,10 +233,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
             bool isOnInternet = CheckIfOnInternet();
 
-            string error = string.Empty;
-            bool isAuthorized = GetClientToken(out error);
+            string tokenOrError = string.Empty;
+            bool isAuthorized = GetClientToken(out tokenOrError);
 
-            if (isOnInternet && isAuthorized && !string.IsNullOrEmpty(error))
+            if (isOnInternet && isAuthorized && !string.IsNullOrEmpty(tokenOrError))
             {
                 string UrlString = $"{service1Url}/{Common.GetResourceString("TransInfoUrl")}";
                 string serdata = JsonConvertOps.SerializeTransInfo(transinfo);
@@ -249,7 +249,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     };
                     wc.Proxy = WebProxyObject;
                 }
-                wc.Headers.Add("authorization", "bearer " + error);
+                wc.Headers.Add("authorization", "bearer " + tokenOrError);
                 wc.Headers.Add("content-type", "application/json");
                 try
                 {
@@ -275,12 +275,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 return true;
             }
             string UrlString = $"{service1Url}/identity/connect/token";
-            NameValueCollection d = new NameValueCollection();
-            d.Add("client_id", clientID);
-            d.Add("client_secret", clientSecret);
-            d.Add("grant_type", "client_credentials");
-            d.Add("scope", scope);
-            d.Add("Content-Length", "3495");
+            NameValueCollection form = new NameValueCollection();
+            form.Add("client_id", clientID);
+            form.Add("client_secret", clientSecret);
+            form.Add("grant_type", "client_credentials");
+            form.Add("scope", scope);
+            form.Add("Content-Length", "3495");
 
             WebClient wc = new WebClient();
             if (!string.IsNullOrEmpty(Global.ProxyUri))
@@ -293,14 +293,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             }
             try
             {
-                byte[] response = wc.UploadValues(UrlString, d);
+                byte[] response = wc.UploadValues(UrlString, form);
                 // Encoding.Default is the system ANSI code page on .NET Framework, so the reply is
                 // decoded with that code page.
-                string rescode = Encoding.Default.GetString(response);
+                string reply = Encoding.Default.GetString(response);
                 Global.TokenStartTime = DateTime.Now;
-                if (rescode.Contains("access_token"))
+                if (reply.Contains("access_token"))
                 {
-                    Global.ClientToken = JsonConvertOps.GetToken(rescode);
+                    Global.ClientToken = JsonConvertOps.GetToken(reply);
                     clientToken = Global.ClientToken;
                     Global.AddToXmlLog("Getting Access Token", "true");
                     return true;

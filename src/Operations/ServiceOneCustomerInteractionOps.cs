@@ -36,17 +36,17 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             serviceMsg = string.Empty;
             loginSuccess = false;
 
-            string error = string.Empty;
-            bool isAuthorized = ServiceInteractionOps.GetClientToken(out error);
+            string tokenOrError = string.Empty;
+            bool isAuthorized = ServiceInteractionOps.GetClientToken(out tokenOrError);
             if (!isAuthorized)
             {
-                serviceMsg = error;
+                serviceMsg = tokenOrError;
                 OnProgressCompleted(EventArgs.Empty);
                 return;
             }
             string UrlString = $"{service1Url}/api/customer/loginforlicense";
-            LoginRequest d = new LoginRequest { UserDetails = userName, Password = passWord };
-            string serdata = JsonConvertOps.SerializeLoginInfo(d);
+            LoginRequest loginRequest = new LoginRequest { UserDetails = userName, Password = passWord };
+            string serdata = JsonConvertOps.SerializeLoginInfo(loginRequest);
             using WebClient wc = new WebClient();
             if (!string.IsNullOrEmpty(Global.ProxyUri))
             {
@@ -56,15 +56,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 };
                 wc.Proxy = WebProxyObject;
             }
-            // When the token request succeeds, the out value named error holds the access token,
+            // When the token request succeeds, tokenOrError holds the access token,
             // which is why it forms the bearer header.
-            wc.Headers.Add("authorization", "bearer " + error);
+            wc.Headers.Add("authorization", "bearer " + tokenOrError);
             wc.Headers.Add("content-type", "application/json");
 
             try
             {
-                string rescode = wc.UploadString(UrlString, serdata);
-                LoginResponse response = JsonConvertOps.DeserializeLoginInfo(rescode);
+                string reply = wc.UploadString(UrlString, serdata);
+                LoginResponse response = JsonConvertOps.DeserializeLoginInfo(reply);
                 if (response.Code != 0)
                 {
                     serviceMsg = response.Message;
@@ -108,11 +108,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             custID = 0;
             registered = false;
 
-            string error = "";
-            bool isAuthorized = ServiceInteractionOps.GetClientToken(out error);
+            string tokenOrError = "";
+            bool isAuthorized = ServiceInteractionOps.GetClientToken(out tokenOrError);
             if (!isAuthorized)
             {
-                serviceMsg = error;
+                serviceMsg = tokenOrError;
                 OnProgressCompleted(EventArgs.Empty);
                 return;
             }
@@ -138,12 +138,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 };
                 wc.Proxy = WebProxyObject;
             }
-            wc.Headers.Add("Authorization", "Bearer " + error);
+            wc.Headers.Add("Authorization", "Bearer " + tokenOrError);
             wc.Headers.Add("content-type", "application/json");
             try
             {
-                string rescode = wc.UploadString(UrlString, serdata);
-                RegistrationResponse response = JsonConvertOps.DeserializeRegInfo(rescode);
+                string reply = wc.UploadString(UrlString, serdata);
+                RegistrationResponse response = JsonConvertOps.DeserializeRegInfo(reply);
                 code = response?.Code.ToString();
                 if (string.IsNullOrEmpty(code) || code != "0")
                 {
