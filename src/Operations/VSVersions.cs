@@ -78,14 +78,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         //This fucntion retrive the Visual Studio versions installed in this machine.
         private string GetVSVersion(string bs, string vsver)
         {
-            string vsid = "";
+            string installDir = "";
             using (var key = Registry.LocalMachine.OpenSubKey(bs + @"\" + vsver, false))
             {
                 if (key != null)
                 {   
                     try
                     {
-                        vsid = key.GetValue("InstallDir").ToString();
+                        installDir = key.GetValue("InstallDir").ToString();
                     }
                     catch (System.Exception ex)
                     {
@@ -95,40 +95,40 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                         }
                         else
                         {
-                            vsid = GetVSVersionFromVS7(bs, vsver);
+                            installDir = GetVSVersionFromVS7(bs, vsver);
                         }
                     }
                 }
             }
 
             //To get VS 2017 path, Cleaned up the <if> cond to use the SxS reg way, by  using VSID
-            if (string.IsNullOrEmpty(vsid) && vsver == "15.0")
+            if (string.IsNullOrEmpty(installDir) && vsver == "15.0")
             {
-                vsid = GetVSVersionFromVS7(bs, vsver);
+                installDir = GetVSVersionFromVS7(bs, vsver);
             }
 
-            return vsid;
+            return installDir;
         }
 
         private string GetVSVersionFromVS7(string bs, string vsver)
         {
-            string vsid = string.Empty;
+            string installDir = string.Empty;
             using (var key = Registry.LocalMachine.OpenSubKey(bs + @"\SxS\VS7", false))
             {
                 try
                 {
-                    vsid = System.IO.Path.Combine(key.GetValue(vsver).ToString(), "Common7\\IDE");
-                    if(!Directory.Exists(vsid))
+                    installDir = System.IO.Path.Combine(key.GetValue(vsver).ToString(), "Common7\\IDE");
+                    if(!Directory.Exists(installDir))
                     {
-                        vsid = string.Empty;
+                        installDir = string.Empty;
                     }
                 }
                 catch
                 {
-                    vsid = string.Empty;
+                    installDir = string.Empty;
                 }
             }
-            return vsid;
+            return installDir;
         }
 
         //Needed for VS2013 and 2017 compatible extension support.
@@ -140,7 +140,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
 
         private string GetHighestVsVersion()
         {
-            string hToRet = "";
+            string highestVersion = "";
 
             if (string.IsNullOrEmpty(ISVS2K10) && string.IsNullOrEmpty(ISVS2K12) && string.IsNullOrEmpty(ISVS2K13) && string.IsNullOrEmpty(ISVS2K15) && string.IsNullOrEmpty(ISVS2K17))
             {
@@ -168,13 +168,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 return "-v10";
             }
 
-            return hToRet;
+            return highestVersion;
         }
 
         private string GetExpressVersion(string ver)
         {
 
-            string hToRet = "";
+            string installDir = "";
 
             var is64 = Misc.CheckIf64();
 
@@ -203,12 +203,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     {
                         try
                         {
-                            hToRet = key.GetValue("InstallDir").ToString();
-                            return hToRet;
+                            installDir = key.GetValue("InstallDir").ToString();
+                            return installDir;
                         }
                         catch (System.Exception ex)
                         {
-                            hToRet = "";
+                            installDir = "";
                         }
                     }
                 }
@@ -223,12 +223,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     {
                         try
                         {
-                            hToRet = key.GetValue("InstallDir").ToString();
-                            return hToRet;
+                            installDir = key.GetValue("InstallDir").ToString();
+                            return installDir;
                         }
                         catch (System.Exception ex)
                         {
-                            hToRet = "";
+                            installDir = "";
                         }
                     }
                 }
@@ -243,18 +243,18 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                     {
                         try
                         {
-                            hToRet = key.GetValue("InstallDir").ToString();
-                            return hToRet;
+                            installDir = key.GetValue("InstallDir").ToString();
+                            return installDir;
                         }
                         catch (System.Exception ex)
                         {
-                            hToRet = "";
+                            installDir = "";
                         }
                     }
                 }
             }
             catch { }
-            return hToRet;
+            return installDir;
         }
     }
 
