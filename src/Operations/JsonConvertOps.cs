@@ -23,15 +23,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                                         "Newtonsoft.Json.dll");
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return jsonTransInfo;
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.Object") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("SerializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -56,15 +56,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                                         "Newtonsoft.Json.dll");
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return null;
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.String"), Type.GetType("System.Type") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("DeserializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -86,15 +86,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                                         "Newtonsoft.Json.dll");
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return null;
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.String"), Type.GetType("System.Type") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("DeserializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -118,15 +118,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                                         "Newtonsoft.Json.dll");
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return jsonCustInfo;
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.Object") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("SerializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -156,15 +156,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                                         "Newtonsoft.Json.dll");
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return jsonLoginInfo;
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.Object") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("SerializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -183,22 +183,22 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             return jsonLoginInfo;
         }
 
-        internal static string SerializeMachineInfo(MachineInfo mcinfo)
+        internal static string SerializeMachineInfo(MachineInfo machineInfo)
         {
             string jsonMachineInfo = string.Empty;
             var serializeRefPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                                                         "Newtonsoft.Json.dll");
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return jsonMachineInfo;
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.Object") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("SerializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -208,7 +208,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 if (methodInfo == null)
                     return jsonMachineInfo;
 
-                var parameters = new object[] { mcinfo };
+                var parameters = new object[] { machineInfo };
                 var jsonValue = methodInfo.Invoke(null, parameters);
                 if (jsonValue != null)
                     jsonMachineInfo = jsonValue.ToString();
@@ -231,13 +231,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 var serializeRefPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                                                         "Newtonsoft.Json.dll");
 
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp != null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType != null)
                 {
                     var parameterTypes = new Type[] { Type.GetType("System.String"), Type.GetType("System.Type") };
 
-                    var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                    var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                         .Where(i => i.Name.Equals("DeserializeObject", StringComparison.InvariantCulture))
                         .Where(i => i.IsGenericMethod == false)
                         .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
@@ -264,15 +264,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             string jsonSamples = "";
             try
             {
-                var cLRRef = Assembly.Load(Resources.Newtonsoft_Json);
-                var serialContTyp = cLRRef.GetType("Newtonsoft.Json.JsonConvert");
-                if (serialContTyp == null)
+                var jsonAssembly = Assembly.Load(Resources.Newtonsoft_Json);
+                var jsonConvertType = jsonAssembly.GetType("Newtonsoft.Json.JsonConvert");
+                if (jsonConvertType == null)
                     return "";
 
 
                 var parameterTypes = new Type[] { Type.GetType("System.Object") };
 
-                var methodInfo = serialContTyp.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                var methodInfo = jsonConvertType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .Where(i => i.Name.Equals("SerializeObject", StringComparison.InvariantCulture))
                     .Where(i => i.IsGenericMethod == false)
                     .Where(i => i.GetParameters().Select(a => a.ParameterType).SequenceEqual(parameterTypes))
