@@ -136,9 +136,6 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                 if (methodInfo == null)
                     return jsonCustInfo;
 
-                if (methodInfo == null)
-                    return jsonCustInfo;
-
                 var parameters = new object[] { customer };
                 var jsonValue = methodInfo.Invoke(null, parameters);
                 if (jsonValue != null)
