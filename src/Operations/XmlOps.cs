@@ -91,10 +91,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         internal static string GetSKU(string pname)
         {
             string SKU = string.Empty;
-            var vers = GetProductNode(pname)?.Attribute("SKU");
-            if (vers != null)
+            var skuAttribute = GetProductNode(pname)?.Attribute("SKU");
+            if (skuAttribute != null)
             {
-                SKU = vers.Value;
+                SKU = skuAttribute.Value;
             }
             return SKU;
         }
@@ -108,14 +108,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             catch { }
             try
             {
-                XDocument cnfgX = new XDocument();
+                XDocument configXml = new XDocument();
                 XElement configurationElem = new XElement("configuration");
                 XElement startupElem = new XElement("startup", new XAttribute("useLegacyV2RuntimeActivationPolicy", @"true"));
                 startupElem.Add(new XElement("supportedRuntime", new XAttribute("version", "v4.0")));
                 startupElem.Add(new XElement("supportedRuntime", new XAttribute("version", "v2.0.50727")));
                 configurationElem.Add(startupElem);
-                cnfgX.Add(configurationElem);
-                cnfgX.Save(flName);
+                configXml.Add(configurationElem);
+                configXml.Save(flName);
             }
             catch { }
         }
@@ -239,7 +239,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
         }
         internal static XElement GetRoot(XElement elem, ref string rtpth, VSVersions vsversion)
         {
-            string makeappenddir;
+            string basePath;
             XElement eleme = elem;
             if (eleme.Attribute("base") == null)
             {
@@ -249,8 +249,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
             }
             else
             {
-                makeappenddir = eleme.Attribute("base").Value;
-                makeappenddir = eleme.Attribute("base").Value == "MyDocuments" ? Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), eleme.Attribute("val").Value) :
+                basePath = eleme.Attribute("base").Value;
+                basePath = eleme.Attribute("base").Value == "MyDocuments" ? Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), eleme.Attribute("val").Value) :
                                 eleme.Attribute("base").Value == "PgmFls" ? Path.Combine(Misc.GetPgmFiles(), eleme.Attribute("val").Value) :
                                 eleme.Attribute("base").Value == "VS2K12IDE" ? Path.Combine(vsversion.ISVS2K12, eleme.Attribute("val").Value) :
                                 eleme.Attribute("base").Value == "VS2K13IDE" ? Path.Combine(vsversion.ISVS2K13, eleme.Attribute("val").Value) :
@@ -269,7 +269,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Operations
                                 eleme.Attribute("base").Value == "Win10SDKDir" ? Path.Combine(Misc.GetWin10SDKPath(), eleme.Attribute("val").Value) :
                                 eleme.Attribute("val").Value;
              
-                rtpth = System.IO.Path.Combine(makeappenddir, rtpth);
+                rtpth = System.IO.Path.Combine(basePath, rtpth);
                 return eleme;
             }
             return eleme;
