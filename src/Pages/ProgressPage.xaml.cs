@@ -936,16 +936,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     switch (Global.InstlMode)
                     {
                         case InstallMode.Install:
-                            var finishpage = new FinishPageInstallationError();
-                            NavigationService.Navigate(finishpage);
+                            var installationErrorPage = new FinishPageInstallationError();
+                            NavigationService.Navigate(installationErrorPage);
                             break;
                         case InstallMode.Repair:
-                            var repairSuccessPage = new RepairFailPage();
-                            NavigationService.Navigate(repairSuccessPage);
+                            var repairFailPage = new RepairFailPage();
+                            NavigationService.Navigate(repairFailPage);
                             break;
                         case InstallMode.Uninstall:
-                            var uninstallSuccessPage = new UninstallFailurePage();
-                            NavigationService.Navigate(uninstallSuccessPage);
+                            var uninstallFailurePage = new UninstallFailurePage();
+                            NavigationService.Navigate(uninstallFailurePage);
                             break;
                         case InstallMode.Modify:
                             var modifyFailurePage = new ModifyFailurePage();
