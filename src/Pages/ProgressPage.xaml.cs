@@ -69,24 +69,24 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 List<UrlContainer> DownloadableUrls = new List<UrlContainer>();
                 foreach (var product in Global.ProductContainers)
                 {
-                    var res4 = WebOperations.GetProductResources(product);
-                    if (res4.Any())
-                        foreach (var r4 in res4)
-                            DownloadableUrls.Add(r4);
+                    var productUrls = WebOperations.GetProductResources(product);
+                    if (productUrls.Any())
+                        foreach (var url in productUrls)
+                            DownloadableUrls.Add(url);
                 };
-                    var lstcmnurls = new List<UrlContainer>();
-                var res1 = WebOperations.GetCommonResources(out lstcmnurls);
-                if (!res1)
+                    var commonUrls = new List<UrlContainer>();
+                var gotCommonResources = WebOperations.GetCommonResources(out commonUrls);
+                if (!gotCommonResources)
                 {
                     Global.AddToLog(Common.GetResourceString("ErrorLog"), Common.GetResourceString("FetchingCommonLog"));
                     ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
                 }
-                if (lstcmnurls.Any())
-                    foreach (var r4 in lstcmnurls)
-                        DownloadableUrls.Add(r4);
-                var res2 = WebOperations.GetCommonMsi();
-                if (!res2)
+                if (commonUrls.Any())
+                    foreach (var url in commonUrls)
+                        DownloadableUrls.Add(url);
+                var gotCommonMsi = WebOperations.GetCommonMsi();
+                if (!gotCommonMsi)
                 {
                     ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
@@ -137,29 +137,29 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 List<UrlContainer> DownloadableUrls = new List<UrlContainer>();
                 foreach (var product in Global.ProductContainers)
                 {
-                    var res4 = WebOperations.GetProductResources(product);
+                    var productUrls = WebOperations.GetProductResources(product);
                     if (!product.ErrorDownloaded)
-                        if (res4.Any() && !product.ErrorDownloaded)
-                            foreach (var r4 in res4)
-                                DownloadableUrls.Add(r4);
+                        if (productUrls.Any() && !product.ErrorDownloaded)
+                            foreach (var url in productUrls)
+                                DownloadableUrls.Add(url);
                 };
                 if (Global.ProductContainers.All(p => p.ErrorDownloaded == true))
                 {
                     ProcessCompleted(Common.GetResourceString("ErrorDownloadingProductResources"), true);
                     return;
                 }
-                var lstcmnurls = new List<UrlContainer>();
-                var res1 = WebOperations.GetCommonResources(out lstcmnurls);
-                if (!res1)
+                var commonUrls = new List<UrlContainer>();
+                var gotCommonResources = WebOperations.GetCommonResources(out commonUrls);
+                if (!gotCommonResources)
                 {
                     ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
                 }
-                if (lstcmnurls.Any())
-                    foreach (var r4 in lstcmnurls)
-                        DownloadableUrls.Add(r4);
-                var res2 = WebOperations.GetCommonMsi();
-                if (!res2)
+                if (commonUrls.Any())
+                    foreach (var url in commonUrls)
+                        DownloadableUrls.Add(url);
+                var gotCommonMsi = WebOperations.GetCommonMsi();
+                if (!gotCommonMsi)
                 {
                     ProcessCompleted(Common.GetResourceString("ErrorDescInstall"), true);
                     return;
