@@ -494,7 +494,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                         foreach (var prc in uninstallPrds)
                         {
                             var progressctrl = new ProgressControl1();
-                            progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted4;
+                            progressctrl.ProgressCompleted += ModifyUninstallCtrl_ProgressCompleted;
                             progressctrl.PopulateUIForUninstall(prc);
                             ProgressPanel.Children.Add(progressctrl);
                             DownloadProgressViewer.ScrollToTop();
@@ -531,13 +531,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 else
                 {
                     OtherOps.CreateSamplesJsonFile();
-                    Progressctrl_ProgressCompleted1(null, EventArgs.Empty);
+                    CommonInstallCtrl_ProgressCompleted(null, EventArgs.Empty);
                 }
             }
 
         }
         #region ProgressWithProgressCompleted-StartModification
-        private void Progressctrl_ProgressCompleted4(object sender, EventArgs e)
+        private void ModifyUninstallCtrl_ProgressCompleted(object sender, EventArgs e)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
@@ -567,7 +567,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                         else
                         {
                             var progressctrl = new ProgressControl1();
-                            progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted2;
+                            progressctrl.ProgressCompleted += UninstallCtrl_ProgressCompleted;
                             progressctrl.ErrorEntered += Progressctrl_ErrorEntered;
                             progressctrl.ErrorLeft += Progressctrl_ErrorLeft;
                             progressctrl.PopulateUIForUninstall(prc);
@@ -588,7 +588,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         #endregion
 
         #region ProgressWithProgressCompleted-StartUninstallation
-        private void Progressctrl_ProgressCompleted2(object sender, EventArgs e)
+        private void UninstallCtrl_ProgressCompleted(object sender, EventArgs e)
         {
 
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
@@ -610,7 +610,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     }
                     ProgressPanel.Children.Clear();
                     var progressctrl = new ProgressControl1();
-                    progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted3;
+                    progressctrl.ProgressCompleted += CommonUninstallCtrl_ProgressCompleted;
                     progressctrl.PopulateCommonUI(false);
                     ProgressPanel.Children.Add(progressctrl);
 
@@ -637,7 +637,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             }
         }
 
-        private void Progressctrl_ProgressCompleted3(object sender, EventArgs e)
+        private void CommonUninstallCtrl_ProgressCompleted(object sender, EventArgs e)
         {
             if (!Global.InstallUninstallError)
             {
@@ -678,7 +678,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                         else
                         {
                             var progressctrl = new ProgressControl1();
-                            progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted;
+                            progressctrl.ProgressCompleted += InstallCtrl_ProgressCompleted;
                             progressctrl.ErrorEntered += Progressctrl_ErrorEntered;
                             progressctrl.ErrorLeft += Progressctrl_ErrorLeft;
                             progressctrl.PopulateUI(prc);
@@ -742,7 +742,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     }
                     ProgressPanel.Children.Clear();
                     var progressctrl = new ProgressControl1();
-                    progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted3;
+                    progressctrl.ProgressCompleted += CommonUninstallCtrl_ProgressCompleted;
                     progressctrl.PopulateCommonUI(false);
                     ProgressPanel.Children.Add(progressctrl);
 
@@ -802,7 +802,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     }
                     ProgressPanel.Children.Clear();
                     var progressctrl = new ProgressControl1();
-                    progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted1;
+                    progressctrl.ProgressCompleted += CommonInstallCtrl_ProgressCompleted;
                     progressctrl.PopulateCommonUI(true);
                     ProgressPanel.Children.Add(progressctrl);
                     var InstallationThread = new Thread(() =>
@@ -828,7 +828,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             errormessageBox.Visibility = Visibility.Visible;
         }
 
-        private void Progressctrl_ProgressCompleted(object sender, EventArgs e)
+        private void InstallCtrl_ProgressCompleted(object sender, EventArgs e)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
@@ -843,7 +843,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     }
                     ProgressPanel.Children.Clear();
                     var progressctrl = new ProgressControl1();
-                    progressctrl.ProgressCompleted += Progressctrl_ProgressCompleted1;
+                    progressctrl.ProgressCompleted += CommonInstallCtrl_ProgressCompleted;
                     progressctrl.PopulateCommonUI(true);
                     ProgressPanel.Children.Add(progressctrl);
                     var InstallationThread = new Thread(() =>
@@ -854,7 +854,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 }
             }));
         }
-        private void Progressctrl_ProgressCompleted1(object sender, EventArgs e)
+        private void CommonInstallCtrl_ProgressCompleted(object sender, EventArgs e)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
