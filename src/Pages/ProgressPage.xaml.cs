@@ -206,47 +206,47 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     var d = new DownloadControl1(url.Destination);
                     ProgressPanel.Children.Add(d);
                     DownloadProgressViewer.ScrollToBottom();
-                    var originalExtaction = new ExtractionWithProgress();
-                    originalExtaction.ProgressChanged += delegate
-                    { Xtraction_ProgressChanged(null, null, url, originalExtaction.Progress); };
-                    originalExtaction.ProgressCompleted += delegate
-                    { Xtraction_ProgressCompleted(null, null, url, originalExtaction.Success); };
+                    var extraction = new ExtractionWithProgress();
+                    extraction.ProgressChanged += delegate
+                    { Xtraction_ProgressChanged(null, null, url, extraction.Progress); };
+                    extraction.ProgressCompleted += delegate
+                    { Xtraction_ProgressCompleted(null, null, url, extraction.Success); };
                     var XtractionThread = new Thread(() =>
                     {
-                        originalExtaction.Extract(url.Source.OriginalString, url.Destination);
+                        extraction.Extract(url.Source.OriginalString, url.Destination);
                     });
                     XtractionThread.Start();
                 }));
             }
         }
 
-        private void Xtraction_ProgressCompleted(object sender, EventArgs e, UrlContainer cntainer, bool success)
+        private void Xtraction_ProgressCompleted(object sender, EventArgs e, UrlContainer container, bool success)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
                 TotalProgress.Value += 1;
-                var dct = ProgressPanel.Children.OfType<DownloadControl1>().Where(d => d.DownloadLoc == cntainer.Destination).FirstOrDefault();
+                var dct = ProgressPanel.Children.OfType<DownloadControl1>().Where(d => d.DownloadLoc == container.Destination).FirstOrDefault();
                 if (dct != null)
                 {
                     if (success)
                     {
-                        Global.AddToLog("Extracting " + cntainer.Source, "true");
-                        if (!cntainer.ProductName.Trim().ToLower().StartsWith("common"))
+                        Global.AddToLog("Extracting " + container.Source, "true");
+                        if (!container.ProductName.Trim().ToLower().StartsWith("common"))
                         {
-                            var pr = Global.ProductContainers.Where(c => c.PrdName == cntainer.ProductName).FirstOrDefault();
+                            var pr = Global.ProductContainers.Where(c => c.PrdName == container.ProductName).FirstOrDefault();
                             if (pr != null)
                             {
                                 if (pr.ZipContainers == null)
                                     pr.ZipContainers = new List<ZipContainer>();
-                                pr.ZipContainers.Add(new ZipContainer() { Completed = false, Error = false, Overwrite = false, XPath = cntainer.ExtractLoc, ZpNm = cntainer.Destination });
+                                pr.ZipContainers.Add(new ZipContainer() { Completed = false, Error = false, Overwrite = false, XPath = container.ExtractLoc, ZpNm = container.Destination });
                             }
                         }
-                        else if (cntainer.ProductName.Trim().ToLower() == "common")
+                        else if (container.ProductName.Trim().ToLower() == "common")
                         {
                             var pr = Global.CommonProductContainers.FirstOrDefault();
                             if (pr.ZipContainers == null)
                                 pr.ZipContainers = new List<ZipContainer>();
-                            pr.ZipContainers.Add(new ZipContainer() { Completed = false, Error = false, Overwrite = true, XPath = cntainer.ExtractLoc, ZpNm = cntainer.Destination });
+                            pr.ZipContainers.Add(new ZipContainer() { Completed = false, Error = false, Overwrite = true, XPath = container.ExtractLoc, ZpNm = container.Destination });
                         }
                         else
                             Global.CommonMSI.Downloaded = true;
@@ -256,12 +256,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     else
                     {
 
-                        Global.AddToLog("Extracting " + cntainer.Source, "false");
-                        if (cntainer.ProductName.Trim().ToLower() == "commonmsi")
+                        Global.AddToLog("Extracting " + container.Source, "false");
+                        if (container.ProductName.Trim().ToLower() == "commonmsi")
                             Global.CommonMSI.Downloaded = false;
-                        else if (!cntainer.ProductName.Trim().ToLower().StartsWith("common"))
+                        else if (!container.ProductName.Trim().ToLower().StartsWith("common"))
                         {
-                            var pr = Global.ProductContainers.Where(c => c.PrdName == cntainer.ProductName).FirstOrDefault();
+                            var pr = Global.ProductContainers.Where(c => c.PrdName == container.ProductName).FirstOrDefault();
                             if (pr != null)
                                 pr.ErrorDownloaded = true;
                         }
@@ -278,11 +278,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             }));
         }
 
-        private void Xtraction_ProgressChanged(object sender, EventArgs e, UrlContainer cntainer, decimal progress)
+        private void Xtraction_ProgressChanged(object sender, EventArgs e, UrlContainer container, decimal progress)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
-                var dct = ProgressPanel.Children.OfType<DownloadControl1>().Where(d => d.DownloadLoc == cntainer.Destination).FirstOrDefault();
+                var dct = ProgressPanel.Children.OfType<DownloadControl1>().Where(d => d.DownloadLoc == container.Destination).FirstOrDefault();
                 if (dct != null)
                 {
                     dct.DownloadProgressLabel.Content = Math.Truncate(progress).ToString() + " %";
@@ -629,10 +629,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             {
                 if (prd.ErrorInstalled==false)
                 {
-                    var ctrlPth = Path.Combine(Misc.GetPgmFiles(), @"ComponentOne\ASP.NET MVC Edition\JsIntellisense\c1.intellisense.js");
-                    RegistryOps.UpdateJsIntelliSense(ctrlPth, "11.0", false);
-                    RegistryOps.UpdateJsIntelliSense(ctrlPth, "12.0", false);
-                    RegistryOps.UpdateJsIntelliSense(ctrlPth, "14.0", false);
+                    var jsIntellisensePath = Path.Combine(Misc.GetPgmFiles(), @"ComponentOne\ASP.NET MVC Edition\JsIntellisense\c1.intellisense.js");
+                    RegistryOps.UpdateJsIntelliSense(jsIntellisensePath, "11.0", false);
+                    RegistryOps.UpdateJsIntelliSense(jsIntellisensePath, "12.0", false);
+                    RegistryOps.UpdateJsIntelliSense(jsIntellisensePath, "14.0", false);
                 }
             }
         }
