@@ -84,7 +84,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                 else
                 {
                     InstallError.Visibility = Visibility.Visible;
-                    prgrsstext.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
+                    prgrsstext.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
                 }
 
                 PgrLbl.Visibility = Visibility.Hidden;
@@ -280,7 +280,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                 prdprgrsbr.Value = 10;
                 PgrLbl.Visibility = Visibility.Hidden;
                 prgrsstext.Text = Common.GetResourceString("InstallationErrored");
-                prgrsstext.Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
+                prgrsstext.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
                 OnProgressCompleted(EventArgs.Empty);
             }
         }  
@@ -316,7 +316,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                 SuccessDownloadLabel.Visibility = _prduninstaller.Success ? Visibility.Visible : Visibility.Hidden;
                 InstallError.Visibility = _prduninstaller.Success ? Visibility.Hidden : Visibility.Visible;
                 prgrsstext.Text = _prduninstaller.CurrentStatus;
-                prgrsstext.Foreground = _prduninstaller.Success ? (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00c02a")) : (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
+                prgrsstext.Foreground = _prduninstaller.Success ? new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00c02a")) : new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
             }));
             OnProgressCompleted(EventArgs.Empty);
         }
@@ -349,7 +349,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                 SuccessDownloadLabel.Visibility = _prdinstaller.Success ? Visibility.Visible : Visibility.Hidden;
                 InstallError.Visibility = _prdinstaller.Success ? Visibility.Hidden : Visibility.Visible;
                 prgrsstext.Text = _prdinstaller.CurrentStatus;
-                prgrsstext.Foreground = _prdinstaller.Success ? (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00c02a")) : (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
+                prgrsstext.Foreground = _prdinstaller.Success ? new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00c02a")) : new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ff0033"));
             }));
             OnProgressCompleted(EventArgs.Empty);
         }

@@ -22,7 +22,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             GraphicOps.AnimateSize(600, 900, AnimationMode.None);
             if (!string.IsNullOrEmpty(Global.ProxyUri))
             {
-                string proxy = Global.ProxyUri.ToString();
+                string proxy = Global.ProxyUri;
                 PrxyUrlBx.Text = proxy.StartsWith("http") ? proxy : string.Format("http://{0}", proxy);
             }
             if (!string.IsNullOrEmpty(Global.DomainUser))

@@ -498,7 +498,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                             progressctrl.PopulateUIForUninstall(prc);
                             ProgressPanel.Children.Add(progressctrl);
                             DownloadProgressViewer.ScrollToTop();
-                            var InstallationThread = new Thread((ThreadStart)progressctrl.StartUninstallation);
+                            var InstallationThread = new Thread(progressctrl.StartUninstallation);
                             InstallationThread.Start();
                         }
 

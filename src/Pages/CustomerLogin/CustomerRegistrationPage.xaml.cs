@@ -41,9 +41,9 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
     private Thread _lginthread;
 
     private System.Collections.Generic.List<int> _proxytxtbloks=
-               ((System.Collections.Generic.IEnumerable<int>)(new int[] { 9, 11, 13 })).ToList();
+               new int[] { 9, 11, 13 }.ToList();
     private System.Collections.Generic.List<int> _proxytxtboxs=
-               ((System.Collections.Generic.IEnumerable<int>)(new int[]{10, 12, 14})).ToList();
+               new int[]{10, 12, 14}.ToList();
     public CustomerRegistrationPage()
     {
       this.InitializeComponent();
