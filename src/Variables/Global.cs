@@ -170,15 +170,15 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
         /// <summary>
         /// Function defines the last code hit if  the installer is closed.
         /// </summary>
-        /// <param name="navigatToweb">[if true navigates to the product web page after closing.]</param>
-        internal static void ShutdownApp(bool navigatToweb = false)
+        /// <param name="navigateToWeb">[if true navigates to the product web page after closing.]</param>
+        internal static void ShutdownApp(bool navigateToWeb = false)
         {
             // The closing entry is added before WriteLog saves the file, and Environment.Exit
             // after Shutdown ends the process even if other foreground threads are still running.
             AddToXmlLog("Closing Application", DateTime.Now.ToString());
             WriteLog();
-            DelteDlls();
-            if (navigatToweb)
+            DeleteDlls();
+            if (navigateToWeb)
             {
                 NavigateToWeb();
             }
@@ -195,27 +195,27 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
             // hidden with the WebNavLink resource string as its argument.
             if (InstlMode == InstallMode.Install && !ISModifying)
             {
-                Process startProcces = new Process { EnableRaisingEvents = true };
+                Process explorerProcess = new Process { EnableRaisingEvents = true };
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 startInfo.FileName = "explorer.exe";
                 startInfo.Arguments = Common.GetResourceString("WebNavLink");
-                startProcces.StartInfo = startInfo;
-                startProcces.Start();
+                explorerProcess.StartInfo = startInfo;
+                explorerProcess.Start();
             }
         }
 
         /// <summary>
         /// Deletes the ultility dlls.
         /// </summary>
-        private static void DelteDlls()
+        private static void DeleteDlls()
         {
             // The three files sit next to the running executable. Each delete has its own try so a
             // file that is locked or lacks permission does not stop the others; File.Delete does
             // not throw for an absent file.
             var shdocvwFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Interop.SHDocVw.dll");
-            var credenMgmt = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "CredentialManagement.dll");
-            var newJsonDll = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Newtonsoft.Json.dll");
+            var credentialManagementFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "CredentialManagement.dll");
+            var newtonsoftJsonFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Newtonsoft.Json.dll");
             try
             {
                 File.Delete(shdocvwFile);
@@ -223,12 +223,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
             catch { }
             try
             {
-                File.Delete(credenMgmt);
+                File.Delete(credentialManagementFile);
             }
             catch { }
             try
             {
-                File.Delete(newJsonDll);
+                File.Delete(newtonsoftJsonFile);
             }
             catch (Exception)
             {
