@@ -332,22 +332,22 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
                     {
                         return true;
                     }
-                    foreach (var grpName in key.GetSubKeyNames())
+                    foreach (var subKeyName in key.GetSubKeyNames())
                     {
                         // Any error for one subkey, such as a missing DisplayVersion value or a
                         // product entry lacking an attribute being read, skips just that subkey.
                         try
                         {
-                            using var grpKey = key.OpenSubKey(grpName);
+                            using var subKey = key.OpenSubKey(subKeyName);
                             // Only subkeys whose Publisher, lower-cased, starts with the fixed
                             // prefix and that have a DisplayName go further; one DisplayName,
                             // compared in lower case, is always skipped.
-                            var file = grpKey.GetValue("Publisher")?.ToString();
-                            if (file == null) continue;
-                            if (!file.ToLower().StartsWith("grapecity")) continue;
-                            var dsplynm = grpKey.GetValue("DisplayName")?.ToString();
-                            if (dsplynm == null) continue;
-                            if (dsplynm.ToLower() == "veltenor studio")
+                            var publisher = subKey.GetValue("Publisher")?.ToString();
+                            if (publisher == null) continue;
+                            if (!publisher.ToLower().StartsWith("grapecity")) continue;
+                            var displayName = subKey.GetValue("DisplayName")?.ToString();
+                            if (displayName == null) continue;
+                            if (displayName.ToLower() == "veltenor studio")
                             {
                                 continue;
                             }
@@ -355,21 +355,21 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
                             // their slntdsplynm value is in ProductsXcluded; that comparison is
                             // exact, since the -x list keeps its case. Products not listed in
                             // ProductXml are always kept.
-                            if (ProductXml.Root.Descendants("Product").Any(p => p.Attribute("ControlPanelEntry").Value==dsplynm))
+                            if (ProductXml.Root.Descendants("Product").Any(p => p.Attribute("ControlPanelEntry").Value==displayName))
                             {
-                                var slntCode = ProductXml.Root.Descendants("Product").Where(p => p.Attribute("ControlPanelEntry").Value == dsplynm).FirstOrDefault().Attribute("slntdsplynm").Value;
+                                var slntCode = ProductXml.Root.Descendants("Product").Where(p => p.Attribute("ControlPanelEntry").Value == displayName).FirstOrDefault().Attribute("slntdsplynm").Value;
                                 if (!Global.ProductsXcluded.Contains(slntCode)) // Checking if product is excluded from install/uninstall
                                 {
                                     // DisplayName deduplicates across both scanned keys, so the
                                     // first key scanned, the current-user one, supplies the
                                     // version kept.
-                                    if (!GCInstalledPrds.Any(p => p.DisplayName == dsplynm))
+                                    if (!GCInstalledPrds.Any(p => p.DisplayName == displayName))
                                     {
                                         GCInstalledPrds.Add(new GrapeCityProduct
                                         {
-                                            DisplayName = grpKey.GetValue("DisplayName").ToString(),
-                                            DisplayVersion = grpKey.GetValue("DisplayVersion").ToString(),
-                                            RegKey = grpName
+                                            DisplayName = subKey.GetValue("DisplayName").ToString(),
+                                            DisplayVersion = subKey.GetValue("DisplayVersion").ToString(),
+                                            RegKey = subKeyName
                                         });
                                     }
                                 }
@@ -378,13 +378,13 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
                             else
                             {
 
-                                if (!GCInstalledPrds.Any(p => p.DisplayName == dsplynm))
+                                if (!GCInstalledPrds.Any(p => p.DisplayName == displayName))
                                 {
                                     GCInstalledPrds.Add(new GrapeCityProduct
                                     {
-                                        DisplayName = grpKey.GetValue("DisplayName").ToString(),
-                                        DisplayVersion = grpKey.GetValue("DisplayVersion").ToString(),
-                                        RegKey = grpName
+                                        DisplayName = subKey.GetValue("DisplayName").ToString(),
+                                        DisplayVersion = subKey.GetValue("DisplayVersion").ToString(),
+                                        RegKey = subKeyName
                                     });
                                 }
                             }
@@ -428,8 +428,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Variables
                 }
                 // Uses the Wow6432Node branch when Misc.CheckIf64 returns true, giving
                 // SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall.
-                var LMRegistry = $@"{(Misc.CheckIf64() ? "SOFTWARE\\Wow6432Node" : "SOFTWARE")}";
-                key = Registry.LocalMachine.OpenSubKey(LMRegistry + "\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
+                var localMachineSoftware = $@"{(Misc.CheckIf64() ? "SOFTWARE\\Wow6432Node" : "SOFTWARE")}";
+                key = Registry.LocalMachine.OpenSubKey(localMachineSoftware + "\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
                 if (key != null)
                 {
                     localMachinePopulate = GetAlreadyInstalledProducts(key);
