@@ -48,8 +48,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller
             else
             {
                 Global.AddToLog("Installer mode", "Install");
-                var proservice = new ProductSelectionPage();
-                this.NavigationService.Navigate(proservice);
+                var selectionPage = new ProductSelectionPage();
+                this.NavigationService.Navigate(selectionPage);
             }
         }
 

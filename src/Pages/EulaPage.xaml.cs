@@ -20,8 +20,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            ExitPage hp = new ExitPage();
-            this.NavigationService.Navigate(hp);
+            ExitPage exitPage = new ExitPage();
+            this.NavigationService.Navigate(exitPage);
         }
 
         private void btnStartInstall_Click(object sender, RoutedEventArgs e)
@@ -29,8 +29,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
             if (cbLicenseAgreeement.IsChecked == true)
             {
                 Global.SendVSOSDetails = (detailsCheckBox.IsChecked == true) ? true : false;
-                ProgressPage hp = new ProgressPage();
-                this.NavigationService.Navigate(hp);
+                ProgressPage progressPage = new ProgressPage();
+                this.NavigationService.Navigate(progressPage);
             }
             else
             {
@@ -41,8 +41,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         }
         private void btnbackInstall_Click(object sender, RoutedEventArgs e)
         {
-            ProductSelectionPage hp = new ProductSelectionPage();
-            this.NavigationService.Navigate(hp);
+            ProductSelectionPage selectionPage = new ProductSelectionPage();
+            this.NavigationService.Navigate(selectionPage);
         }
 
 		private void contactusblock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -68,8 +68,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
 
          this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
          {
-           ProgressPage pp = new ProgressPage();
-           NavigationService.Navigate(pp);
+           ProgressPage progressPage = new ProgressPage();
+           NavigationService.Navigate(progressPage);
                  
          }));
 

@@ -77,14 +77,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
 
     private void btnCancel_Click(object sender, RoutedEventArgs e)
     {
-      ExitPage success = new ExitPage();
-      NavigationService.Navigate(success);
+      ExitPage exitPage = new ExitPage();
+      NavigationService.Navigate(exitPage);
     }
 
     private void btnbck_Click(object sender, RoutedEventArgs e)
     {
-      CustomerSignIn success = new CustomerSignIn();
-      NavigationService.Navigate(success);
+      CustomerSignIn signInPage = new CustomerSignIn();
+      NavigationService.Navigate(signInPage);
     }
     private void bckTxtBlk_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
