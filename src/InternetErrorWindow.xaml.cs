@@ -28,10 +28,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller
                 {
                     continue;
                 }
-                var gestu = gesture as KeyGesture;
-                if (gestu.DisplayString.Equals("Backspace"))
+                var keyGesture = gesture as KeyGesture;
+                if (keyGesture.DisplayString.Equals("Backspace"))
                 {
-                    NavigationCommands.BrowseBack.InputGestures.Remove(gestu);
+                    NavigationCommands.BrowseBack.InputGestures.Remove(keyGesture);
                     break;
                 }
             }
