@@ -253,8 +253,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
 		{
 			if (!cbSelect.IsEnabled)
 			{
-				DtiMessageBoxWithScrollBar dmsgwsb = new DtiMessageBoxWithScrollBar("", "", MessageBoxButton.OK,true,false);
-				dmsgwsb.ShowDialog();
+				DtiMessageBoxWithScrollBar messageBox = new DtiMessageBoxWithScrollBar("", "", MessageBoxButton.OK,true,false);
+				messageBox.ShowDialog();
 				if (_tileType == TileTypeEnum.ModifyInstalled)
 				{
 					Selected = !Selected;
@@ -478,20 +478,20 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
 
 		private void CreateToolTip(string message)
 		{
-			StackPanel stp = new StackPanel();
-			stp.Orientation = Orientation.Vertical;
+			StackPanel toolTipPanel = new StackPanel();
+			toolTipPanel.Orientation = Orientation.Vertical;
 
-			TextBlock tblk = new TextBlock();
-			tblk.Style = Application.Current.Resources["TileToolTipHeader"] as Style;
-			tblk.Text = Application.Current.Resources["MissingPrerequisitesHeader"] as string;
-			stp.Children.Add(tblk);
+			TextBlock headerBlock = new TextBlock();
+			headerBlock.Style = Application.Current.Resources["TileToolTipHeader"] as Style;
+			headerBlock.Text = Application.Current.Resources["MissingPrerequisitesHeader"] as string;
+			toolTipPanel.Children.Add(headerBlock);
 
-			TextBlock tblk1 = new TextBlock();
-			tblk1.Style = Application.Current.Resources["TileToolTipBody"] as Style;
-			tblk1.Text = message;
-			stp.Children.Add(tblk1);
+			TextBlock bodyBlock = new TextBlock();
+			bodyBlock.Style = Application.Current.Resources["TileToolTipBody"] as Style;
+			bodyBlock.Text = message;
+			toolTipPanel.Children.Add(bodyBlock);
 
-			imgTileAlert.ToolTip = stp;
+			imgTileAlert.ToolTip = toolTipPanel;
 		}
 	}
 }
