@@ -210,21 +210,21 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     tbTotalSelected.Visibility = Visibility.Hidden;
                     tbTotalSelectedSize.Visibility = Visibility.Hidden;
                     var currentlyInstalled = Global.TileProductList.Where(pr => pr.TileType == TileTypeEnum.Installed || pr.TileType == TileTypeEnum.ModifyInstalled || pr.TileType == TileTypeEnum.RepairInstalled);
-                    List<DtiTileControl> _currentlyInstalled = new List<DtiTileControl>();
+                    List<DtiTileControl> installedTiles = new List<DtiTileControl>();
                     if (currentlyInstalled != null && currentlyInstalled.Count() > 0)
                     {
-                        _currentlyInstalled = currentlyInstalled.ToList();
+                        installedTiles = currentlyInstalled.ToList();
                     }
-                    foreach (DtiTileControl tl in Global.TileProductList)
+                    foreach (DtiTileControl tile in Global.TileProductList)
                     {
-                        if (_currentlyInstalled.Where(t => t.ProductTitleString == tl.ProductTitleString) != null && _currentlyInstalled.Where(t => t.ProductTitleString == tl.ProductTitleString).Count() != 0)
+                        if (installedTiles.Where(t => t.ProductTitleString == tile.ProductTitleString) != null && installedTiles.Where(t => t.ProductTitleString == tile.ProductTitleString).Count() != 0)
                         {
-                            tl.TileType = TileTypeEnum.ModifyInstalled;
-                            tl.Selected = true;
+                            tile.TileType = TileTypeEnum.ModifyInstalled;
+                            tile.Selected = true;
                         }
                         else
                         {
-                            tl.Selected = false;
+                            tile.Selected = false;
                         }
                     }
                     ProductTileContainer.Tiles = Global.TileProductList;
@@ -497,12 +497,12 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         // Add selected products to the product containers
         // Navigate to Eula
         //
-        private void ProceedInstallation(List<DtiTileControl> prds)
+        private void ProceedInstallation(List<DtiTileControl> tiles)
         {
-            foreach (DtiTileControl pd in prds)
+            foreach (DtiTileControl tile in tiles)
             {
-                Global.AddToLog("ProductSelection", pd.TileText);
-                Global.ProductContainers.Add(new ProductContainer() { ErrorInstalled = false, InstallComplete = false, PrdName = pd.TileText, ToBeInstalled = true, UninstallString = "", ZipContainers = null, Ismsi = XmlOps.ISProductMSI(pd.TileText), ErrorDownloaded = false });
+                Global.AddToLog("ProductSelection", tile.TileText);
+                Global.ProductContainers.Add(new ProductContainer() { ErrorInstalled = false, InstallComplete = false, PrdName = tile.TileText, ToBeInstalled = true, UninstallString = "", ZipContainers = null, Ismsi = XmlOps.ISProductMSI(tile.TileText), ErrorDownloaded = false });
             }
             if ((Xtraction.ExtractResourceByName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "GrapeCity.Installers.EvteVexWebInstaller.dll.Interop.SHDocVw.dll", "Interop.SHDocVw.dll", false)))
             {
@@ -531,16 +531,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         //
         internal void RemoveVisual()
         {
-            Grid g = ProductTileContainer.mainGrid;
-            var tiles = g.Children.OfType<DtiTileControl>();
-            var TileList = tiles != null ? tiles.ToList() : null;
+            Grid grid = ProductTileContainer.mainGrid;
+            var tiles = grid.Children.OfType<DtiTileControl>();
+            var tileList = tiles != null ? tiles.ToList() : null;
 
-            if (TileList != null && TileList.Count() > 0)
+            if (tileList != null && tileList.Count() > 0)
             {
-                for (int i = 0; i < TileList.Count(); i++)
+                for (int i = 0; i < tileList.Count(); i++)
                 {
-                    DtiTileControl tile = TileList[i];
-                    g.Children.Remove(tile);
+                    DtiTileControl tile = tileList[i];
+                    grid.Children.Remove(tile);
                 }
             }
         }

@@ -84,14 +84,14 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
 
         internal void RemoveVisual()
         {
-            Grid gr = ProductTileContainer.mainGrid;
-            List<DtiTileControl> ctrls = gr.Children.OfType<DtiTileControl>().ToList();
-            if (ctrls != null && ctrls.Count() > 0)
+            Grid grid = ProductTileContainer.mainGrid;
+            List<DtiTileControl> tiles = grid.Children.OfType<DtiTileControl>().ToList();
+            if (tiles != null && tiles.Count() > 0)
             {
-                for (int i = 0; i < ctrls.Count(); i++)
+                for (int i = 0; i < tiles.Count(); i++)
                 {
-                    DtiTileControl child = ctrls[i];
-                    gr.Children.Remove(child);
+                    DtiTileControl child = tiles[i];
+                    grid.Children.Remove(child);
                 }
 
             }
