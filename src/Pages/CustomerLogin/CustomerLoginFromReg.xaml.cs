@@ -29,11 +29,11 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
     private string _outcustCName = string.Empty;
     private string _outsvcMsg = string.Empty;
     private Boolean _loginSuccess = false;
-    public CustomerLoginFromReg(string eml, string password)
+    public CustomerLoginFromReg(string email, string password)
 
     {
       this.InitializeComponent();
-      _eMail = eml;
+      _eMail = email;
       _password = password;
       GraphicOps.AnimateSize(700, 1000, Variables.AnimationMode.Medium);
       this.Loaded += CustomerLoginFromReg_Loaded;                                                
@@ -47,19 +47,19 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
       Storyboard pgStb = (Storyboard)this.Resources["ProgressStoryboard"];
       pgStb.Begin();
 
-      ServiceOneCustomerInteractionOps _serv1op = new ServiceOneCustomerInteractionOps();
-      _serv1op.ProgressCompleted += new ServiceOneCustomerInteractionOps.ProgressCompletedEventHandler(_serv1op_ProgressCompleted);
-      Thread _lginthread = new Thread((() => { _serv1op.GetCustomerID(_password, _eMail, out _outCode, out _outcustID, out _outcustFName, out _outcustLName, out _outcustCName, out _outsvcMsg, out _loginSuccess); }));
-      _lginthread.Start();
+      ServiceOneCustomerInteractionOps customerOps = new ServiceOneCustomerInteractionOps();
+      customerOps.ProgressCompleted += new ServiceOneCustomerInteractionOps.ProgressCompletedEventHandler(CustomerOps_ProgressCompleted);
+      Thread loginThread = new Thread((() => { customerOps.GetCustomerID(_password, _eMail, out _outCode, out _outcustID, out _outcustFName, out _outcustLName, out _outcustCName, out _outsvcMsg, out _loginSuccess); }));
+      loginThread.Start();
 
     }
-    void _serv1op_ProgressCompleted(object sender, EventArgs e)
+    void CustomerOps_ProgressCompleted(object sender, EventArgs e)
     {
        if (_loginSuccess)
        {
-         string _machineid = RegistryOps.GetWebInstallerKey();
+         string machineId = RegistryOps.GetWebInstallerKey();
          RegistryOps.CreateUID(XmlOps.CreateUIDDoc(new System.Collections.Generic.List<XmlContainer>() { 
-                          new XmlContainer(){Name="MachineID",Val=_machineid},
+                          new XmlContainer(){Name="MachineID",Val=machineId},
                           new XmlContainer(){Name="CustomerID",Val=_outcustID.ToString()},
                            new XmlContainer(){Name="CustomerFName",Val=Misc.SetUnknown(_outcustFName)},
                             new XmlContainer(){Name="CustomerLName",Val=Misc.SetUnknown(_outcustLName)},
@@ -79,8 +79,8 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
        {
          this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
          {
-           MiscLoginerr _loginErrDlg = new MiscLoginerr();
-           _loginErrDlg.ShowDialog();
+           MiscLoginerr loginErrorDialog = new MiscLoginerr();
+           loginErrorDialog.ShowDialog();
          }));
        }
     }

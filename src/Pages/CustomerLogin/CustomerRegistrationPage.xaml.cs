@@ -133,10 +133,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
         }
         if (_registered)
                 {
-                    string _emailid = emlBox.Text.Trim();
-                    string _password = regPasswrdBox.RegPasswrdBox.Password;
-              CustomerLoginFromReg _clogFromReg = new CustomerLoginFromReg(_emailid, _password);
-              NavigationService.Navigate(_clogFromReg);
+                    string email = emlBox.Text.Trim();
+                    string password = regPasswrdBox.RegPasswrdBox.Password;
+              CustomerLoginFromReg loginFromRegPage = new CustomerLoginFromReg(email, password);
+              NavigationService.Navigate(loginFromRegPage);
           }
                 else
                 {
@@ -144,20 +144,20 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
 
                     if (_outCode == "0")
                     {
-            MiscRegError _miscregerr = new MiscRegError();
-            if (_miscregerr.ShowDialog() == true)
+            MiscRegError regErrorDialog = new MiscRegError();
+            if (regErrorDialog.ShowDialog() == true)
                         {
-              CustomerSignIn _clogin = new CustomerSignIn();
-              NavigationService.Navigate(_clogin);
+              CustomerSignIn signInPage = new CustomerSignIn();
+              NavigationService.Navigate(signInPage);
                         }
                     }
                     if (_outCode == "2")
                     {
-            EmailExists _emailExists = new EmailExists();
-            if (_emailExists.ShowDialog() == true)
+            EmailExists emailExistsDialog = new EmailExists();
+            if (emailExistsDialog.ShowDialog() == true)
             {
-              CustomerSignIn _clogin = new CustomerSignIn();
-              NavigationService.Navigate(_clogin);
+              CustomerSignIn signInPage = new CustomerSignIn();
+              NavigationService.Navigate(signInPage);
             }
           }
           
@@ -215,23 +215,23 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
     }
     private void crtAccblk_MouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
     {
-      CustomerSignIn _csign = new CustomerSignIn();
-      NavigationService.Navigate(_csign);
+      CustomerSignIn signInPage = new CustomerSignIn();
+      NavigationService.Navigate(signInPage);
     }
     private void prxyCheck_Checked(object sender, RoutedEventArgs e)
     {
       if(!string.IsNullOrEmpty(Global.ProxyUri))
         return;
-        Thread t = new Thread(() => ShowProxy(true));
-        t.Start();
+        Thread proxyThread = new Thread(() => ShowProxy(true));
+        proxyThread.Start();
      
     }
     private void ShowProxy(bool fromcheck=true)
     {
       this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
       {
-        ProxyDlg _proxydlg = new ProxyDlg(fromcheck);
-        if (_proxydlg.ShowDialog() == false)
+        ProxyDlg proxyDialog = new ProxyDlg(fromcheck);
+        if (proxyDialog.ShowDialog() == false)
         {
           prxyCheck.IsChecked = false;
         }
@@ -241,10 +241,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
 
     private void prxyCheck_Unchecked(object sender, RoutedEventArgs e)
     {
-      string _strempty = string.Empty;
-      Global.DomainUserPassword = _strempty;
-      Global.DomainUser = _strempty;
-      Global.ProxyUri = _strempty;
+      string empty = string.Empty;
+      Global.DomainUserPassword = empty;
+      Global.DomainUser = empty;
+      Global.ProxyUri = empty;
     }
   }
 }
