@@ -29,16 +29,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
             prdprgrsbr.Foreground = (System.Windows.Media.Brush)(new System.Windows.Media.BrushConverter().ConvertFromString(
                 XmlOps.GetThemeColor(prdname)));
             prdimg.Source = new System.Windows.Media.Imaging.BitmapImage(XmlOps.GetProductImage(prdname));
-            System.Threading.Thread tobj = new System.Threading.Thread(UpdateProgress);
-            tobj.Start();
+            System.Threading.Thread progressThread = new System.Threading.Thread(UpdateProgress);
+            progressThread.Start();
         }
 
         private void UpdateProgress()
         {
             try
             {
-                bool InstallDone = false;
-                while (!InstallDone)
+                bool installDone = false;
+                while (!installDone)
                 {
                     var  prds = Variables.Global.ProductContainers;
                     if (prds.Any(p => (p.PrdName == _prdname)))
@@ -46,7 +46,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                         ProductContainer prd = prds.FirstOrDefault(p => (p.PrdName == _prdname));
                         if (prd.InstallComplete)
                         {
-                            InstallDone = true;
+                            installDone = true;
                             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                             {
                                 if (prd.ErrorInstalled)
@@ -81,10 +81,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                         {
                             if (Variables.Global.UIMessages.Any(p => (p.ProductName == _prdname)))
                             {
-                                InstallationUiMessage uimsg = Variables.Global.UIMessages.FirstOrDefault(p => (p.ProductName == _prdname));
+                                InstallationUiMessage uiMessage = Variables.Global.UIMessages.FirstOrDefault(p => (p.ProductName == _prdname));
                                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                                 {
-                                    string msg = uimsg.Message;
+                                    string msg = uiMessage.Message;
                                     if (prgrsstext.Text == msg)
                                     {
                                         prgrsstext.Text = prgrsstext.Text + "...............................";
@@ -93,7 +93,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Controls
                                     {
                                         prgrsstext.Text = msg;
                                     }
-                                    prdprgrsbr.Value = uimsg.CurrentStep;
+                                    prdprgrsbr.Value = uiMessage.CurrentStep;
                                 }));
                             }
                         }
