@@ -35,7 +35,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         //
         // Total size of the selected products
         //
-        private long totalsize2bdeposited = 0;
+        private long totalInstallSize = 0;
 
         //
         // On page loaded, add tiles as per mode and check which ones to mark as checked
@@ -140,16 +140,16 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         {
             if (Global.InstlMode != InstallMode.Modify)
             {
-                totalsize2bdeposited = 0;
+                totalInstallSize = 0;
                 var products = Global.TileProductList.Where(gcp => gcp.Selected == true);
                 if (products != null && products.Any())
                 {
 
                     foreach (var product in products)
                     {
-                        totalsize2bdeposited += Int64.Parse(XmlOps.GetProductNode(product.ProductTitleString).Attribute("Size").Value);
+                        totalInstallSize += Int64.Parse(XmlOps.GetProductNode(product.ProductTitleString).Attribute("Size").Value);
                     }
-                    this.tbTotalSelectedSize.Text = MiscOps.GetinMBS(totalsize2bdeposited);
+                    this.tbTotalSelectedSize.Text = MiscOps.GetinMBS(totalInstallSize);
                     this.tbTotalSelected.Text = products.Count().ToString();
                 }
                 else
@@ -179,18 +179,18 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
         //
         private void GetTotalInstallSize()
         {
-            totalsize2bdeposited = 0;
+            totalInstallSize = 0;
 
             foreach (ProductContainer gcp in Global.ModifyInstallProducts)
             {
-                totalsize2bdeposited += Int64.Parse(XmlOps.GetProductNode(gcp.PrdName).Attribute("Size").Value);
+                totalInstallSize += Int64.Parse(XmlOps.GetProductNode(gcp.PrdName).Attribute("Size").Value);
             }
             foreach (ProductContainer gcp in Global.ModifyUninstallProducts)
             {
-                totalsize2bdeposited -= Int64.Parse(XmlOps.GetProductNode(gcp.PrdName).Attribute("Size").Value);
+                totalInstallSize -= Int64.Parse(XmlOps.GetProductNode(gcp.PrdName).Attribute("Size").Value);
             }
-            if (totalsize2bdeposited < 0)
-                totalsize2bdeposited = 0;
+            if (totalInstallSize < 0)
+                totalInstallSize = 0;
         }
 
         //
@@ -371,7 +371,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                     if ((Global.ModifyInstallProducts.Count() + Global.ModifyUninstallProducts.Count()) > 0)
                     {
                         GetTotalInstallSize();
-                        if (MiscOps.CheckIfSpaceAvailable(totalsize2bdeposited))
+                        if (MiscOps.CheckIfSpaceAvailable(totalInstallSize))
                         {
                             if (Xtraction.ExtractResourceByName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "GrapeCity.Installers.EvteVexWebInstaller.dll.Interop.SHDocVw.dll", "Interop.SHDocVw.dll", false))
                             {
@@ -427,7 +427,7 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages
                 {
                     if (ProductTileContainer.Tiles.Any(product => product.Selected == true))
                     {
-                        if (MiscOps.CheckIfSpaceAvailable(totalsize2bdeposited))
+                        if (MiscOps.CheckIfSpaceAvailable(totalInstallSize))
                         {
                             if (MiscOps.CheckIfRamAvailable())
                             {
