@@ -52,10 +52,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Pages.CustomerLogin
             InitializeComponent();
             _sentuserName = userName;
             _sentPassword = password;
-            Loaded += new RoutedEventHandler(CustomerSignIn_Loaded1);
+            Loaded += new RoutedEventHandler(CustomerSignIn_LoadedWithCredentials);
         }
 
-        private void CustomerSignIn_Loaded1(object sender, RoutedEventArgs e)
+        private void CustomerSignIn_LoadedWithCredentials(object sender, RoutedEventArgs e)
         {
             (Resources["ProgressStoryboard"] as Storyboard).Begin();
             showProgress(false);
