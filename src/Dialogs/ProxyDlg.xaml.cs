@@ -29,10 +29,10 @@ namespace GrapeCity.Installers.EvteVexWebInstaller.Dialogs
         {
             if (_fromCheck)
             {
-                string str = string.Empty; ;
-                Global.DomainUserPassword = str;
-                Global.DomainUser = str;
-                Global.ProxyUri = str;
+                string empty = string.Empty; ;
+                Global.DomainUserPassword = empty;
+                Global.DomainUser = empty;
+                Global.ProxyUri = empty;
                 DialogResult = false;
             }
             else
